@@ -1,0 +1,222 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Windows.Forms;
+using VelneNo.Common;
+using VelneNo.Syntax.Lexer;
+
+namespace VelneNo.Editor
+{
+	public enum DrawStage
+	{
+		Before,
+		After
+	}
+
+	/// <summary>
+	/// The part being drawn: the whole control or its gutter.
+	/// </summary>
+	public enum DrawState
+	{
+		Control,
+		Gutter
+	}
+
+	public class CustomDrawEventArgs : EventArgs
+	{
+		public CustomDrawEventArgs(DrawStage drawStage, DrawState drawState, Painter painter, Rectangle rect)
+		{
+			DrawStage = drawStage;
+			DrawState = drawState;
+			Painter = painter;
+			Rect = rect;
+		}
+
+		public DrawStage DrawStage { get; private set; }
+		public DrawState DrawState { get; private set; }
+		public Painter Painter { get; private set; }
+		public Rectangle Rect { get; private set; }
+	}
+
+	public delegate void CustomDrawEventHandler(object sender, CustomDrawEventArgs e);
+
+	/// <summary>
+	/// Draws on the editor's graphics: frames and text in ForeColor, fills in BackColor.
+	/// </summary>
+	public class Painter
+	{
+		private readonly Graphics graphics;
+		private readonly Font font;
+		private readonly StringFormat format;
+
+		internal Painter(Graphics graphics, Font font, StringFormat format)
+		{
+			this.graphics = graphics;
+			this.font = font;
+			this.format = format;
+		}
+
+		public Color ForeColor { get; set; }
+		public Color BackColor { get; set; }
+
+		public void DrawRectangle(int x, int y, int width, int height)
+		{
+			using (var pen = new Pen(ForeColor))
+				graphics.DrawRectangle(pen, x, y, width, height);
+		}
+
+		public void FillRectangle(int x, int y, int width, int height)
+		{
+			using (var brush = new SolidBrush(BackColor))
+				graphics.FillRectangle(brush, x, y, width, height);
+		}
+
+		public void DrawText(string text, int x, int y)
+		{
+			using (var brush = new SolidBrush(ForeColor))
+				graphics.DrawString(text, font, brush, x, y, format);
+		}
+
+		internal Graphics Graphics
+		{
+			get { return graphics; }
+		}
+	}
+
+	/// <summary>
+	/// Paints an editor: background, gutter with bookmark marks, the visible rows coloured by the
+	/// lexer, selection, caret and border. It is the sender of the editor's CustomDraw event.
+	/// </summary>
+	public class EditSyntaxPaint
+	{
+		internal EditSyntaxPaint(SyntaxEdit owner)
+		{
+			Owner = owner;
+		}
+
+		public SyntaxEdit Owner { get; private set; }
+
+		internal void Paint(Graphics g)
+		{
+			var edit = Owner;
+			var painter = new Painter(g, edit.Font, SyntaxEdit.Format);
+			Rectangle text = edit.TextRect;
+			painter.BackColor = edit.BackColor;
+			painter.FillRectangle(0, 0, edit.ClientSize.Width, edit.ClientSize.Height);
+			edit.OnCustomDraw(this, new CustomDrawEventArgs(DrawStage.Before, DrawState.Control, painter, edit.ClientRectangle));
+			int rows = Math.Min(edit.VisibleRows + 1, edit.Rows.Count - edit.TopRow);
+			if (edit.Gutter.Visible)
+				PaintGutter(painter, new Rectangle(text.X, text.Y, edit.Gutter.Width, text.Height), rows);
+
+			g.SetClip(new Rectangle(edit.TextLeft, text.Y, text.Right - edit.TextLeft, text.Height));
+			var lines = edit.Source.Lines;
+			var lexer = edit.Source.Lexer;
+			var colorData = new Dictionary<int, StringItemInfo[]>();
+			Point selStart, selEnd;
+			bool selection = edit.GetSelection(out selStart, out selEnd);
+			for (int i = 0; i < rows; i++)
+			{
+				var row = edit.Rows[edit.TopRow + i];
+				string s = lines[row.Line];
+				StringItemInfo[] data;
+				if (!colorData.TryGetValue(row.Line, out data))
+				{
+					data = new StringItemInfo[s.Length];
+					if (lexer != null)
+						lexer.ParseText(0, row.Line, s, ref data);
+					colorData[row.Line] = data;
+				}
+				int y = text.Y + i * edit.LineHeight;
+				if (selection && row.Line >= selStart.Y && row.Line <= selEnd.Y)
+				{
+					int from = Math.Max(row.Start, row.Line == selStart.Y ? selStart.X : 0);
+					int to = Math.Min(row.End, row.Line == selEnd.Y ? selEnd.X : int.MaxValue);
+					int left = edit.TextToScreen(new Point(from, row.Line)).X;
+					int right = to > row.End ? text.Right : edit.TextToScreen(new Point(to, row.Line)).X;
+					painter.BackColor = Color.LightSteelBlue;
+					if (right > left)
+						painter.FillRectangle(left, y, right - left, edit.LineHeight);
+				}
+				PaintRow(painter, edit, s, data, row, y);
+			}
+			if (!edit.ReadOnly)
+			{
+				Point caret = edit.TextToScreen(edit.Position);
+				painter.BackColor = edit.ForeColor;
+				painter.FillRectangle(caret.X, caret.Y, 2, edit.LineHeight);
+			}
+			g.ResetClip();
+
+			var bounds = new Rectangle(Point.Empty, edit.ClientSize);
+			if (edit.BorderStyle == EditBorderStyle.FixedSingle)
+				ControlPaint.DrawBorder(g, bounds, SystemColors.ControlDark, ButtonBorderStyle.Solid);
+			else if (edit.BorderStyle == EditBorderStyle.Fixed3D)
+				ControlPaint.DrawBorder3D(g, bounds, Border3DStyle.Sunken);
+			painter.ForeColor = edit.ForeColor;
+			painter.BackColor = edit.BackColor;
+			edit.OnCustomDraw(this, new CustomDrawEventArgs(DrawStage.After, DrawState.Control, painter, edit.ClientRectangle));
+		}
+
+		private void PaintGutter(Painter painter, Rectangle rect, int rows)
+		{
+			var edit = Owner;
+			edit.OnCustomDraw(this, new CustomDrawEventArgs(DrawStage.Before, DrawState.Gutter, painter, rect));
+			painter.BackColor = SystemColors.Control;
+			painter.FillRectangle(rect.X, rect.Y, rect.Width, rect.Height);
+			int size = Math.Min(rect.Width, edit.LineHeight) - 6;
+			for (int i = 0; i < rows; i++)
+			{
+				var row = edit.Rows[edit.TopRow + i];
+				if (row.Start == 0 && edit.Source.BookMarks.IsBookMark(row.Line))
+				{
+					int x = rect.X + (rect.Width - size) / 2, y = rect.Y + i * edit.LineHeight + (edit.LineHeight - size) / 2;
+					painter.BackColor = Color.RoyalBlue;
+					painter.ForeColor = Color.Navy;
+					painter.FillRectangle(x, y, size, size);
+					painter.DrawRectangle(x, y, size, size);
+				}
+			}
+			edit.OnCustomDraw(this, new CustomDrawEventArgs(DrawStage.After, DrawState.Gutter, painter, rect));
+		}
+
+		/// <summary>
+		/// Draws one row in runs of one colour; tabs are drawn as spaces up to the next tab stop.
+		/// </summary>
+		private static void PaintRow(Painter painter, SyntaxEdit edit, string s, StringItemInfo[] data, SyntaxEdit.Row row, int y)
+		{
+			var styles = edit.Source.Lexer != null ? edit.Source.Lexer.Scheme.Styles : null;
+			int baseCol = SyntaxEdit.Column(s, row.Start);
+			int i = row.Start;
+			while (i < row.End)
+			{
+				int style = i < data.Length ? data[i].Data - 1 : -1;
+				int start = i;
+				while (i < row.End && (i < data.Length ? data[i].Data - 1 : -1) == style)
+					i++;
+				while (start < i && (s[start] == ' ' || s[start] == '\t'))
+					start++;
+				if (start == i)
+					continue;
+				int col = SyntaxEdit.Column(s, start);
+				painter.ForeColor = styles != null && style >= 0 && style < styles.Count ? styles[style].ForeColor : edit.ForeColor;
+				painter.DrawText(Expand(s, start, i), edit.TextLeft + (int)Math.Round((col - baseCol - edit.LeftCol) * edit.CharWidth), y);
+			}
+		}
+
+		private static string Expand(string s, int start, int end)
+		{
+			var sb = new System.Text.StringBuilder();
+			int col = SyntaxEdit.Column(s, start);
+			for (int i = start; i < end; i++)
+			{
+				int next = SyntaxEdit.Column(s, i + 1);
+				if (s[i] == '\t')
+					sb.Append(' ', next - col);
+				else
+					sb.Append(s[i]);
+				col = next;
+			}
+			return sb.ToString();
+		}
+	}
+}
