@@ -206,6 +206,20 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
 			return string.Empty;
 		}
 
+		/// <summary>
+		/// Lists the parameters with their ref/out/in/params qualifier, type and documentation.
+		/// </summary>
+		protected void FillParameters(System.Collections.Immutable.ImmutableArray<IParameterSymbol> parameters)
+		{
+			Parameters.Clear();
+			foreach (var parameter in parameters)
+			{
+				string qualifier = parameter.IsParams ? "params" : parameter.RefKind == RefKind.None ? string.Empty : parameter.RefKind.ToString().ToLower();
+				var modifiers = (parameter.RefKind == RefKind.None ? ParameterModifer.ByVal : ParameterModifer.ByRef) | (parameter.IsOptional ? ParameterModifer.Optional : ParameterModifer.None);
+				Parameters.Add(new ParameterMember(parameter.Name, qualifier, GetParamTypeName(parameter.Type), Comment != null ? Comment.GetParameterText(parameter.Name) : null, modifiers));
+			}
+		}
+
 		protected virtual int GetImageIndex(ISymbol symbol) { return 0; }
 		protected int GetImageIndex(ISymbol symbol, int startIndex)
 		{

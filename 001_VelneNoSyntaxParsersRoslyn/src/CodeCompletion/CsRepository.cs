@@ -4,7 +4,6 @@ using System.Collections.Immutable;
 using System.Drawing;
 using System.Linq;
 using System.Text;
-using VelneNo.Object;
 using VelneNo.Syntax.CodeCompletion;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;

@@ -32,9 +32,9 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
 			return GetImageIndex(symbol, 26);
 		}
 
-		protected override ListMemberType GetMemberType(ISymbol symbol)
+		protected override int GetMemberType(ISymbol symbol)
 		{
-			return ListMemberType.Event;
+			return (int)ListMemberType.Event;
 		}
 	}
 }

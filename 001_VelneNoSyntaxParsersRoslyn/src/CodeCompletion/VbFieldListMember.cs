@@ -46,19 +46,19 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
 			return GetImageIndex(symbol, 31);
 		}
 
-		protected override ListMemberType GetMemberType(ISymbol symbol)
+		protected override int GetMemberType(ISymbol symbol)
 		{
 			var fld = symbol as IFieldSymbol;
 			if (fld != null)
 			{
 				if (fld.Type.TypeKind == TypeKind.Enum)
-					return ListMemberType.Enum;
+					return (int)ListMemberType.Enum;
 
 				if (fld.IsConst)
-					return ListMemberType.Constant;
+					return (int)ListMemberType.Constant;
 			}
 
-			return ListMemberType.Field;
+			return (int)ListMemberType.Field;
 		}
 	}
 }

@@ -152,6 +152,20 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
 			}
 		}
 
+        /// <summary>
+        /// Lists the parameters as ByVal or ByRef, Optional when they have a default, with their
+        /// type and documentation.
+        /// </summary>
+        protected void FillParameters(System.Collections.Immutable.ImmutableArray<IParameterSymbol> parameters)
+        {
+            Parameters.Clear();
+            foreach (var parameter in parameters)
+            {
+                var modifiers = (parameter.RefKind == RefKind.None ? ParameterModifer.ByVal : ParameterModifer.ByRef) | (parameter.IsOptional ? ParameterModifer.Optional : ParameterModifer.None);
+                Parameters.Add(new ParameterMember(parameter.Name, string.Empty, parameter.Type.ToDisplayString(SymbolDisplayFormat.MinimallyQualifiedFormat), Comment != null ? Comment.GetParameterText(parameter.Name) : null, modifiers));
+            }
+        }
+
         protected virtual int GetImageIndex(ISymbol symbol)
         {
             return 0;
