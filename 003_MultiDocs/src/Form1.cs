@@ -329,7 +329,8 @@ namespace MultiDocs {
         /// </summary>
         private void tcEditors_SelectedIndexChanged(object sender, EventArgs e) {
             ISyntaxEdit edit = GetActiveSyntaxEdit();
-            edit.Invalidate();
+            if(edit != null)
+                edit.Invalidate();
         }
     }
 }
