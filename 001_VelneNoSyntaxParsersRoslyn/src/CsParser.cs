@@ -156,6 +156,29 @@ namespace VelneNo.Syntax.Parsers.Roslyn {
 			/// </summary>
 			protected virtual int GetSymbolToken(SymbolKind kind) { return kind == SymbolKind.NamedType ? (int)CsLexToken.TypeName : (int)SyntaxKind.IdentifierToken; }
 
+			/// <summary>
+			/// Colours the declared name of a type declaration and every name that binds to a type
+			/// (a constructor call counts as its type); -1 leaves other nodes to the syntax pass.
+			/// </summary>
+			protected override int GetSymbolToken(SyntaxNode node, SemanticModel model, out Microsoft.CodeAnalysis.Text.TextSpan span) {
+				span = node.Span;
+				var declaration = node as BaseTypeDeclarationSyntax;
+				if (declaration != null) {
+					span = declaration.Identifier.Span;
+					return GetSyntaxToken((int)node.Kind());
+				}
+				var name = node as SimpleNameSyntax;
+				if (name != null) {
+					var symbol = model.GetSymbolInfo(name).Symbol;
+					if (symbol is IMethodSymbol && ((IMethodSymbol)symbol).MethodKind == MethodKind.Constructor) symbol = symbol.ContainingType;
+					if (symbol is INamedTypeSymbol) {
+						span = name.Identifier.Span;
+						return GetSymbolToken(symbol.Kind);
+					}
+				}
+				return -1;
+			}
+
 			private void ProcessXmlContent(SyntaxList<XmlNodeSyntax> content, TokenList tokens, SpanResolver resolver) {
 				foreach (XmlNodeSyntax item in content) {
 					if (item != null) {
