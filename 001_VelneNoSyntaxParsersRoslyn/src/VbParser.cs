@@ -178,7 +178,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn
                     case SyntaxKind.XmlTextLiteralToken:
                         return (int)RoslynParser.Token.Comment;
 
-                    case SyntaxKind.NumericLiteralExpression:
+                    case SyntaxKind.IntegerLiteralToken: case SyntaxKind.FloatingLiteralToken: case SyntaxKind.DecimalLiteralToken:
                         return (int)RoslynParser.Token.Number;
 
                     case SyntaxKind.XmlElement:

@@ -58,6 +58,11 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
             return node is BlockSyntax;
         }
 
+        protected override bool IsBlockNode(SyntaxNode node)
+        {
+            return node is BlockSyntax || node is BaseTypeDeclarationSyntax || node is NamespaceDeclarationSyntax || node is SwitchStatementSyntax || node is AccessorListSyntax;
+        }
+
         protected override bool IsCloseToken(SyntaxToken token, int pos)
         {
             return token.Span.Start == pos && token.ValueText == "}";

@@ -761,7 +761,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
             if (string.Compare(sourceName, name, !CaseSensitive) == 0)
             {
                 object m = FindDeclaration(root, model);
-                if (m != null && (m == node || (m is SyntaxNode && ((SyntaxNode)m).Parent == node)))
+                if (m != null && (m == node || (m is SyntaxNode && ((SyntaxNode)m).Parent == node)) && !references.Contains(root))
                     references.Add(root);
             }
 
