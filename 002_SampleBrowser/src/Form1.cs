@@ -755,7 +755,7 @@ namespace SampleBrowser
             this.laVisualStudio2008.Name = "laVisualStudio2008";
             this.laVisualStudio2008.Size = new System.Drawing.Size(98, 13);
             this.laVisualStudio2008.TabIndex = 5;
-            this.laVisualStudio2008.Text = "Visual Studio 2004 - 2015:";
+            this.laVisualStudio2008.Text = "Visual Studio 2008:";
             // 
             // panel4
             // 

@@ -79,7 +79,7 @@ namespace SampleBrowser
 		public Image GetImage()
 		{
 			if (_image == null && !string.IsNullOrEmpty(_imageFileName))
-				_image = Image.FromFile(_imageFileName);
+				_image = Image.FromFile(_imageFileName.Replace('\\', System.IO.Path.DirectorySeparatorChar));
 			return _image;
 		}
 
