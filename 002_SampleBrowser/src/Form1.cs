@@ -561,6 +561,7 @@ namespace SampleBrowser
             string url = e.Link.LinkData as string;
             if (url != null)
             {
+                if (Environment.OSVersion.Platform == PlatformID.Unix) Process.Start("xdg-open", url); else
                 Process.Start(url);
             }
         }
