@@ -4,7 +4,6 @@ using System.Collections.Immutable;
 using System.Drawing;
 using System.Linq;
 using System.Text;
-using VelneNo.Object;
 using VelneNo.Syntax.CodeCompletion;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
@@ -57,6 +56,11 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
         protected override bool IsBlockSyntax(SyntaxNode node)
         {
             return node is BlockSyntax;
+        }
+
+        protected override bool IsBlockNode(SyntaxNode node)
+        {
+            return node is BlockSyntax || node is BaseTypeDeclarationSyntax || node is NamespaceDeclarationSyntax || node is SwitchStatementSyntax || node is AccessorListSyntax;
         }
 
         protected override bool IsCloseToken(SyntaxToken token, int pos)
