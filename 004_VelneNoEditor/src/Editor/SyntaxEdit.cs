@@ -674,14 +674,41 @@ namespace VelneNo.Editor
 			keyList.Add(Keys.Back, () => DeleteChar(true));
 			keyList.Add(Keys.Delete, () => DeleteChar(false));
 			keyList.Add(Keys.Enter, () => InsertText("\n"));
-			keyList.Add(Keys.F2, () => BookMarkManager.SharedBookMarks.GotoBookMark(source, true));
-			keyList.Add(Keys.F2 | Keys.Shift, () => BookMarkManager.SharedBookMarks.GotoBookMark(source, false));
+			keyList.Add(Keys.F2, () => GotoBookMark(true));
+			keyList.Add(Keys.F2 | Keys.Shift, () => GotoBookMark(false));
 			keyList.Add(Keys.F2 | Keys.Control, () => source.BookMarks.ToggleBookMark(Position.Y, int.MaxValue));
 			keyList.Add(Keys.F | Keys.Control, DisplayModalSearchDialog);
 			keyList.Add(Keys.A | Keys.Control, SelectAll);
 			keyList.Add(Keys.C | Keys.Control, Copy);
 			keyList.Add(Keys.X | Keys.Control, () => { Copy(); if (!readOnly) DeleteSelection(); });
 			keyList.Add(Keys.V | Keys.Control, Paste);
+		}
+
+		/// <summary>
+		/// Goes to the next or previous bookmark; one in another source gets the focus to the
+		/// editor on this form that shows that source.
+		/// </summary>
+		private void GotoBookMark(bool forward)
+		{
+			var dest = BookMarkManager.SharedBookMarks.GotoBookMark(source, forward);
+			var edit = dest != null && dest != source ? FindEditor(FindForm(), dest) : null;
+			if (edit != null)
+				edit.Focus();
+		}
+
+		private static SyntaxEdit FindEditor(Control parent, TextSource.TextSource source)
+		{
+			if (parent != null)
+				foreach (Control control in parent.Controls)
+				{
+					var edit = control as SyntaxEdit;
+					if (edit != null && edit.source == source && edit.Visible)
+						return edit;
+					edit = FindEditor(control, source);
+					if (edit != null)
+						return edit;
+				}
+			return null;
 		}
 
 		protected override bool IsInputKey(Keys keyData)

@@ -162,6 +162,8 @@ namespace VelneNo.Editor.TextSource
 			if (lexer != null)
 			{
 				lexer.PositionChanged(x, y, deltaX, deltaY);
+				// A parse of the older text still running must not publish its colours last.
+				lexer.StopParsing();
 				lexer.ReparseText();
 			}
 			OnChanged(true);
@@ -283,9 +285,10 @@ namespace VelneNo.Editor.TextSource
 
 		/// <summary>
 		/// Moves the caret to the next (or previous) bookmark after the caret of source, wrapping
-		/// round; false when there is none or the program did not hand back its source.
+		/// round. Returns the source moved in, null when there is none or the program did not
+		/// hand back its source.
 		/// </summary>
-		internal bool GotoBookMark(TextSource source, bool forward)
+		internal TextSource GotoBookMark(TextSource source, bool forward)
 		{
 			var walk = source.BookMarks.Shared && Sources.Contains(source)
 				? Sources.FindAll(s => s.BookMarks.Shared) : new List<TextSource> { source };
@@ -294,7 +297,7 @@ namespace VelneNo.Editor.TextSource
 				foreach (int line in s.BookMarks.Lines)
 					all.Add(new KeyValuePair<TextSource, int>(s, line));
 			if (all.Count == 0)
-				return false;
+				return null;
 			int here = walk.IndexOf(source), caret = source.Position.Y;
 			Func<KeyValuePair<TextSource, int>, int> compare = m =>
 			{
@@ -312,10 +315,10 @@ namespace VelneNo.Editor.TextSource
 					Activate(this, e);
 				dest = e.Source;
 				if (dest == null)
-					return false;
+					return null;
 			}
 			dest.Position = new Point(0, target.Value);
-			return true;
+			return dest;
 		}
 	}
 
