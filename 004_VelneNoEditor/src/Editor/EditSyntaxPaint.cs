@@ -48,6 +48,7 @@ namespace VelneNo.Editor
 		private readonly Graphics graphics;
 		private readonly Font font;
 		private readonly StringFormat format;
+		private SolidBrush textBrush;
 
 		internal Painter(Graphics graphics, Font font, StringFormat format)
 		{
@@ -73,8 +74,13 @@ namespace VelneNo.Editor
 
 		public void DrawText(string text, int x, int y)
 		{
-			using (var brush = new SolidBrush(ForeColor))
-				graphics.DrawString(text, font, brush, x, y, format);
+			if (textBrush == null || textBrush.Color != ForeColor)
+			{
+				if (textBrush != null)
+					textBrush.Dispose();
+				textBrush = new SolidBrush(ForeColor);
+			}
+			graphics.DrawString(text, font, textBrush, x, y, format);
 		}
 
 		internal Graphics Graphics
@@ -129,10 +135,12 @@ namespace VelneNo.Editor
 				int y = text.Y + i * edit.LineHeight;
 				if (selection && row.Line >= selStart.Y && row.Line <= selEnd.Y)
 				{
+					// A selection that runs on past the line also covers one cell for the break.
+					bool pastLine = row.Line < selEnd.Y;
 					int from = Math.Max(row.Start, row.Line == selStart.Y ? selStart.X : 0);
-					int to = Math.Min(row.End, row.Line == selEnd.Y ? selEnd.X : int.MaxValue);
-					int left = edit.TextToScreen(new Point(from, row.Line)).X;
-					int right = to > row.End ? text.Right : edit.TextToScreen(new Point(to, row.Line)).X;
+					int to = pastLine ? row.End : Math.Min(row.End, selEnd.X);
+					int left = edit.RowX(row, s, from);
+					int right = edit.RowX(row, s, to) + (pastLine && row.End == s.Length ? (int)edit.CharWidth : 0);
 					painter.BackColor = Color.LightSteelBlue;
 					if (right > left)
 						painter.FillRectangle(left, y, right - left, edit.LineHeight);
@@ -180,43 +188,20 @@ namespace VelneNo.Editor
 		}
 
 		/// <summary>
-		/// Draws one row in runs of one colour; tabs are drawn as spaces up to the next tab stop.
+		/// Draws each character of a row in its own cell (tabs reach the next tab stop), so the
+		/// text stays on the columns TextToScreen gives whatever the font's drawn advance.
 		/// </summary>
 		private static void PaintRow(Painter painter, SyntaxEdit edit, string s, StringItemInfo[] data, SyntaxEdit.Row row, int y)
 		{
 			var styles = edit.Source.Lexer != null ? edit.Source.Lexer.Scheme.Styles : null;
-			int baseCol = SyntaxEdit.Column(s, row.Start);
-			int i = row.Start;
-			while (i < row.End)
+			for (int i = row.Start; i < row.End; i++)
 			{
-				int style = i < data.Length ? data[i].Data - 1 : -1;
-				int start = i;
-				while (i < row.End && (i < data.Length ? data[i].Data - 1 : -1) == style)
-					i++;
-				while (start < i && (s[start] == ' ' || s[start] == '\t'))
-					start++;
-				if (start == i)
+				if (char.IsWhiteSpace(s[i]))
 					continue;
-				int col = SyntaxEdit.Column(s, start);
+				int style = i < data.Length ? data[i].Data - 1 : -1;
 				painter.ForeColor = styles != null && style >= 0 && style < styles.Count ? styles[style].ForeColor : edit.ForeColor;
-				painter.DrawText(Expand(s, start, i), edit.TextLeft + (int)Math.Round((col - baseCol - edit.LeftCol) * edit.CharWidth), y);
+				painter.DrawText(s[i].ToString(), edit.RowX(row, s, i), y);
 			}
-		}
-
-		private static string Expand(string s, int start, int end)
-		{
-			var sb = new System.Text.StringBuilder();
-			int col = SyntaxEdit.Column(s, start);
-			for (int i = start; i < end; i++)
-			{
-				int next = SyntaxEdit.Column(s, i + 1);
-				if (s[i] == '\t')
-					sb.Append(' ', next - col);
-				else
-					sb.Append(s[i]);
-				col = next;
-			}
-			return sb.ToString();
 		}
 	}
 }

@@ -401,13 +401,18 @@ namespace VelneNo.Editor
 		public Point TextToScreen(Point position)
 		{
 			int row = RowOf(position);
-			int col = position.X;
+			int y = TextRect.Y + (row - topRow) * LineHeight;
 			if (row < rows.Count && position.Y < lineRows.Count)
-			{
-				string s = source.Lines[position.Y];
-				col = Column(s, position.X) - Column(s, rows[row].Start);
-			}
-			return new Point(TextLeft + (int)Math.Round((col - leftCol) * CharWidth), TextRect.Y + (row - topRow) * LineHeight);
+				return new Point(RowX(rows[row], source.Lines[position.Y], position.X), y);
+			return new Point(TextLeft + (int)Math.Round((position.X - leftCol) * CharWidth), y);
+		}
+
+		/// <summary>
+		/// The client x of character x of line s drawn in row.
+		/// </summary>
+		internal int RowX(Row row, string s, int x)
+		{
+			return TextLeft + (int)Math.Round((Column(s, x) - Column(s, row.Start) - leftCol) * CharWidth);
 		}
 
 		/// <summary>
