@@ -367,17 +367,15 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
                             // Symbols are looked up at the event name's position so the event
                             // itself is among the recommendations, then filtered by name in
                             // FillDelegate.
-                            delegateSymbols = Recommender.GetRecommendedSymbolsAtPosition(model,
-                                                                                    (assignmentExpression.Left as IdentifierNameSyntax).Identifier.SpanStart,
-                                                                                    roslynSolution.Workspace);
+                            delegateSymbols = Recommender.GetRecommendedSymbolsAtPositionAsync(Document,
+                                                                                    (assignmentExpression.Left as IdentifierNameSyntax).Identifier.SpanStart).Result;
                         }
                         else
                         if (assignmentExpression.Left is MemberAccessExpressionSyntax)
                         {
                             prevName = (assignmentExpression.Left as MemberAccessExpressionSyntax).Name.Identifier.Text;
-                            delegateSymbols = Recommender.GetRecommendedSymbolsAtPosition(model,
-                                                                                    (assignmentExpression.Left as MemberAccessExpressionSyntax).Name.SpanStart,
-                                                                                    roslynSolution.Workspace);
+                            delegateSymbols = Recommender.GetRecommendedSymbolsAtPositionAsync(Document,
+                                                                                    (assignmentExpression.Left as MemberAccessExpressionSyntax).Name.SpanStart).Result;
                         }
 
                         GetFullName(eventDeclNode, assignmentExpression.Left, ref fullName);                        
@@ -492,7 +490,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
             }
             // Recommendations are requested at the possibly adjusted position so they match the
             // range being replaced.
-            IEnumerable<ISymbol> symbols = Recommender.GetRecommendedSymbolsAtPosition(model, position, roslynSolution.Workspace);
+            IEnumerable<ISymbol> symbols = Recommender.GetRecommendedSymbolsAtPositionAsync(Document, position).Result;
             if (symbols == null)
                 return null;
 
@@ -646,8 +644,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
                 {
                     var memberExpr = (MemberAccessExpressionSyntax) invokeExpr.Expression;
                     int position = memberExpr.Name.SpanStart;
-                    var symbols = Recommender.GetRecommendedSymbolsAtPosition(model, position,
-                                                                        roslynSolution.Workspace);
+                    var symbols = Recommender.GetRecommendedSymbolsAtPositionAsync(Document, position).Result;
                     string name = memberExpr.Name.ToString();
                     foreach (var symbol in symbols)
                     {

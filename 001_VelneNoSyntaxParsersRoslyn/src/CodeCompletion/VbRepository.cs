@@ -189,7 +189,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
                 {
                     MemberAccessExpressionSyntax memberAccess = (MemberAccessExpressionSyntax)node.Expression;
                     int position = memberAccess.Name.SpanStart;
-                    IEnumerable<ISymbol> symbols = Recommender.GetRecommendedSymbolsAtPosition(model, position, roslynSolution.Workspace);
+                    IEnumerable<ISymbol> symbols = Recommender.GetRecommendedSymbolsAtPositionAsync(Document, position).Result;
                     string methodName = memberAccess.Name.ToString();
                     foreach (ISymbol symbol in symbols)
                     {
@@ -856,7 +856,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
                 }
             }
 
-            var symbols = Recommender.GetRecommendedSymbolsAtPosition(model, position, roslynSolution.Workspace);
+            var symbols = Recommender.GetRecommendedSymbolsAtPositionAsync(Document, position).Result;
             if (symbols == null)
                 return null;
             Dictionary<string, VbListMember> fastMembers = new Dictionary<string, VbListMember>();
