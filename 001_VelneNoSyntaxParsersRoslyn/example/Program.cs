@@ -15,10 +15,11 @@ using VelneNo.Syntax.Parsers.Roslyn.CodeCompletion;
 namespace ParserExample
 {
 	/// <summary>
-	/// Usage: ParserExample FILE.cs|FILE.vb LINE COLUMN [CHAR]
+	/// Usage: ParserExample FILE.cs|FILE.vb LINE COLUMN [CHAR|TYPE|AutoComplete|SnippetBody [ENTRY]]
 	/// Sets up a parser as an editor does and prints what it finds in the file; LINE and COLUMN
 	/// are one-based, CHAR is the character typed just before the position (default: a request
-	/// for the word at the position).
+	/// for the word at the position); TYPE names a CodeCompletionType (QuickInfo...), AutoComplete and
+	/// SnippetBody ask for the code that closes a block or fills a switch, ENTRY chooses a list entry.
 	/// </summary>
 	internal static class Program
 	{
@@ -26,7 +27,7 @@ namespace ParserExample
 		{
 			if (args.Length < 3)
 			{
-				Console.Error.WriteLine("usage: ParserExample FILE.cs|FILE.vb LINE COLUMN [CHAR]");
+				Console.Error.WriteLine("usage: ParserExample FILE.cs|FILE.vb LINE COLUMN [CHAR|TYPE|AutoComplete|SnippetBody [ENTRY]]");
 				return 2;
 			}
 
@@ -75,18 +76,36 @@ namespace ParserExample
 			else
 				Console.WriteLine("none");
 
+			string code;
+			if (args.Length > 3 && (args[3] == "AutoComplete" || args[3] == "SnippetBody"))
+			{
+				bool done = args[3] == "AutoComplete" ? parser.ProcessAutoComplete(lines[position.Y], position, out code) : parser.ProcessSnippetBody(lines[position.Y], position, out code);
+				Console.WriteLine("== {0}: {1}\r\n{2}", args[3], done, code);
+				return 0;
+			}
 			var e = new CodeCompletionArgs();
-			if (args.Length > 3)
+			if (args.Length > 3 && args[3].Length == 1)
 				e.KeyChar = args[3][0];
 			else
-				e.CompletionType = CodeCompletionType.CompleteWord;
+				e.CompletionType = args.Length > 3 ? (CodeCompletionType)Enum.Parse(typeof(CodeCompletionType), args[3]) : CodeCompletionType.CompleteWord;
 			parser.CodeCompletion(lines[position.Y], null, position, e);
 			Console.WriteLine("== completion ({0}) {1}..{2}", e.CompletionType, Format(e.StartPosition), Format(e.EndPosition));
 			var provider = e.Provider;
+			if (provider is ParameterInfo)
+				Console.WriteLine("overload {0} of {1}, argument {2}", provider.SelIndex, provider.Count, ((ParameterInfo)provider).CurrentParamIndex);
 			for (int i = 0; provider != null && i < provider.Count && i < 40; i++)
 			{
 				var member = provider[i] as ListMember;
-				Console.WriteLine(member != null ? string.Format("{0} | {1}", member.Name, member.Description.Replace("\r\n", " ")) : Convert.ToString(provider[i]));
+				Console.WriteLine(member != null ? string.Format("{0}{1} | {2} | {3} | {4} | +{5} | {6}", member.Name, member.GetParamText(false), member.DisplayText, member.Qualifier, member.DataType, member.Overloads, member.Description.Replace("\r\n", " ")) : Convert.ToString(provider[i]));
+			}
+			// A fifth argument chooses that entry as the user would and prints the text it inserts.
+			var list = provider as ListMembers;
+			if (list != null && args.Length > 4)
+			{
+				for (list.SelIndex = 0; list.SelIndex < list.Count && list[list.SelIndex].Name != args[4]; list.SelIndex++)
+					;
+				var closing = list.Close(e.StartPosition, e.EndPosition);
+				Console.WriteLine("== chosen {0}..{1}:\r\n{2}", Format(closing.StartPosition), Format(closing.EndPosition), closing.Text);
 			}
 			return 0;
 		}

@@ -254,7 +254,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
 		static CsKeywordListMember()
 		{
 			keywords = new Dictionary<string, KeywordContext>();
-			foreach (var kind in SyntaxFacts.GetKeywordKinds())
+			foreach (var kind in SyntaxFacts.GetReservedKeywordKinds())
 				keywords[SyntaxFacts.GetText(kind)] = SyntaxFacts.IsPredefinedType(kind)
 					? KeywordContext.Type | KeywordContext.Statement | KeywordContext.Expression | KeywordContext.Argument
 					: KeywordContext.Statement;
@@ -264,7 +264,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
 			Set(KeywordContext.Type, "private", "protected", "virtual", "override", "readonly", "event", "new", "volatile", "operator", "implicit", "explicit", "void", "const", "fixed");
 			Set(KeywordContext.Statement | KeywordContext.Expression | KeywordContext.Argument, "new", "this", "base", "true", "false", "null", "typeof", "sizeof", "default", "checked", "unchecked", "stackalloc");
 			Set(KeywordContext.Statement | KeywordContext.Expression, "is", "as");
-			Set(KeywordContext.Statement, "using", "const", "fixed", "unsafe");
+			Set(KeywordContext.Statement, "using", "const", "fixed", "unsafe", "var", "yield", "await");
 			Set(KeywordContext.Argument, "ref", "out", "in");
 		}
 

@@ -690,6 +690,42 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
         }
 
         /// <summary>
+        /// Lists the overloads of the call around the caret, selecting the overload that fits the
+        /// typed arguments (the first when none does) and the argument the caret is in. The range
+        /// is the statement holding the call. Returns null outside a call's argument list.
+        /// </summary>
+        protected override IListMembers ParameterInfo(ref int position, ref int endPos)
+        {
+            SemanticModel model;
+            SyntaxTree compilationUnit;
+            if (!GetModel(out model, out compilationUnit) || position <= 0 || IsCommentArea(compilationUnit, position))
+                return null;
+
+            SyntaxNode node = compilationUnit.GetRoot().FindToken(position - 1).Parent;
+            var fullInfo = new CsFullParamInfo(model, node, position);
+            if (fullInfo.Symbols.IsDefaultOrEmpty)
+                return null;
+
+            CsParameterInfo paramInfo = new CsParameterInfo();
+            paramInfo.ShowParams = true;
+            var symbolInfo = new ContainingSymbolInfo(model, node);
+            foreach (var symbol in fullInfo.Symbols)
+            {
+                CsListMember member = paramInfo.CreateListMember(symbol.Kind);
+                member.Info = symbolInfo;
+                member.Name = symbol.Name;
+                member.Fill(symbol);
+                paramInfo.Add(member);
+            }
+            paramInfo.SelIndex = Math.Max(fullInfo.SelectedSymbolIndex, 0);
+            paramInfo.CurrentParamIndex = fullInfo.SelectedArgumentIndex;
+            paramInfo.Images = Images;
+            position = fullInfo.StartPosition;
+            endPos = fullInfo.EndPosition;
+            return paramInfo;
+        }
+
+        /// <summary>
         /// Returns the bare symbol name, adding "&lt;&gt;" when the display text shows a
         /// type-parameter list right after the name. In HTML mode it is escaped so List&lt;T&gt;
         /// shows as "List&amp;lt;&amp;gt;".

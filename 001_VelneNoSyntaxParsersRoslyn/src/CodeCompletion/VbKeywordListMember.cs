@@ -10,8 +10,9 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
         static VbKeywordListMember()
         {
             // Built once for the type: every keyword kind Roslyn reports gets a display name and
-            // context flags, and all later lookups read from this table.
-            keywords = SyntaxFacts.GetKeywordKinds().ToDictionary(t => t, t => new KeywordsInfo(t));
+            // context flags, and all later lookups read from this table. Roslyn lists some kinds
+            // twice (ReferenceKeyword), so repeats are dropped.
+            keywords = SyntaxFacts.GetKeywordKinds().Distinct().ToDictionary(t => t, t => new KeywordsInfo(t));
         }
         private struct KeywordsInfo
         {

@@ -27,7 +27,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
 				var result = new StringBuilder();
 
 				// The summary is escaped only when the owner uses HTML formatting.
-				result.Append(Owner.UseHtmlFormatting ? ReplaceHtmlTag(Comment.SummaryText) : Comment.SummaryText);
+				result.Append(Owner.UseHtmlFormatting ? ReplaceHtmlTag(Comment?.SummaryText) : Comment?.SummaryText);
 
 				// Adds the current parameter's note only when the index falls inside the parameter
 				// list.
@@ -35,7 +35,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
 				{
 					if (!string.IsNullOrEmpty(Parameters[CurrentParamIndex].Description))
 						result.AppendFormat("{0}{1}{2}{3}:{4} {5}{6}",
-							string.IsNullOrEmpty(Comment.SummaryText) ? "" : SyntaxConsts.DefaultBrTag,
+							string.IsNullOrEmpty(Comment?.SummaryText) ? "" : SyntaxConsts.DefaultBrTag,
 							SyntaxConsts.DefaultItalicTag, SyntaxConsts.DefaultBoldTag, Parameters[CurrentParamIndex].Name,
 							SyntaxConsts.DefaultBoldEndTag, Parameters[CurrentParamIndex].Description, SyntaxConsts.DefaultItalicEndTag);
 				}

@@ -934,6 +934,40 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
             return null;
         }
 
+        /// <summary>
+        /// Lists the overloads of the call around the caret, selecting the overload that fits the
+        /// typed arguments (the first when none does) and the argument the caret is in. The range
+        /// is the statement holding the call. Returns null outside a call's argument list.
+        /// </summary>
+        protected override IListMembers ParameterInfo(ref int position, ref int endPos)
+        {
+            SemanticModel model;
+            SyntaxTree tree;
+            if (!GetModel(out model, out tree) || position <= 0 || IsCommentArea(tree, position))
+                return null;
+            SyntaxNode node = tree.GetRoot().FindToken(position - 1).Parent;
+            var fullInfo = new VbFullParamInfo(model, node, position);
+            if (fullInfo.Symbols.IsDefaultOrEmpty)
+                return null;
+            var memberList = new VbParameterInfo();
+            memberList.ShowParams = true;
+            var symbolInfo = new ContainingSymbolInfo(model, node);
+            foreach (ISymbol symbol in fullInfo.Symbols)
+            {
+                VbListMember member = memberList.CreateListMember(symbol.Kind);
+                member.Info = symbolInfo;
+                member.Name = symbol.Name;
+                member.Fill(symbol);
+                memberList.Add(member);
+            }
+            memberList.SelIndex = Math.Max(fullInfo.SelectedSymbolIndex, 0);
+            memberList.CurrentParamIndex = fullInfo.SelectedArgumentIndex;
+            memberList.Images = Images;
+            position = fullInfo.StartPosition;
+            endPos = fullInfo.EndPosition;
+            return memberList;
+        }
+
         protected override IListMembers GenericParameterInfo(ref int position, ref int endPos)
         {
             SemanticModel model;
