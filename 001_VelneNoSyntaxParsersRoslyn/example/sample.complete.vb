@@ -33,6 +33,7 @@ Namespace Demo
             ' s.
             s = Describe(s.Length)
             Whi
+            If s Is Nothing Then
         End Sub
     End Class
 End Namespace

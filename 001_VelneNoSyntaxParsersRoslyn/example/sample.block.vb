@@ -1,0 +1,3 @@
+Module Demo
+    Sub Main()
+End Module
