@@ -240,9 +240,10 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
                             IsXmlCommentArea(trivia))
                         {
                             var token = tree.GetRoot().FindToken(pos);
-                            // The trivia is leading trivia of the member's first token, so its
-                            // parent must be a member declaration; otherwise nothing is offered.
-                            var node = token.Parent as MemberDeclarationSyntax;
+                            // The trivia is leading trivia of the member's first token, so the
+                            // nearest member declaration holding that token is the member (the
+                            // token's parent is a type for "void M()"); otherwise nothing is offered.
+                            var node = token.Parent?.FirstAncestorOrSelf<MemberDeclarationSyntax>();
                             if (node != null)
                             {
                                 string text = GetCommentTemplateForNode(node, comment);
