@@ -157,14 +157,14 @@ namespace VelneNo.Tests
 			string dir = Path.Combine(Path.GetTempPath(), "DocLibTest");
 			Directory.CreateDirectory(dir);
 			var tree = CSharpSyntaxTree.ParseText("namespace DocLib { public class Widget { /// <summary>Turns the widget.</summary>\r\npublic void Turn() { } } }");
-			var compilation = CSharpCompilation.Create("DocLib", new[] { tree }, new[] { MetadataReference.CreateFromFile(typeof(object).Assembly.Location) }, new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary));
-			using (var dll = File.Create(Path.Combine(dir, "DocLib.dll")))
-			using (var xml = File.Create(Path.Combine(dir, "DocLib.xml")))
+			var compilation = CSharpCompilation.Create("Doc.Lib", new[] { tree }, new[] { MetadataReference.CreateFromFile(typeof(object).Assembly.Location) }, new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary));
+			using (var dll = File.Create(Path.Combine(dir, "Doc.Lib.dll")))
+			using (var xml = File.Create(Path.Combine(dir, "Doc.Lib.xml")))
 				Assert.True(compilation.Emit(dll, xmlDocumentationStream: xml).Success);
 
 			var solution = new CsSolution();
 			solution.AssemblySearchPaths = new[] { dir };
-			Assert.True(solution.RegisterAssembly("DocLib"));
+			Assert.True(solution.RegisterAssembly("Doc.Lib"));
 			var cs = new ParserFixture(solution, false, "class C {", "void Run(DocLib.Widget w) {", "w.", "}", "}");
 			Assert.EndsWith("\r\nTurns the widget.", Entry(cs.Complete(cs.After("w."), '.').Provider, "Turn").Description);
 		}

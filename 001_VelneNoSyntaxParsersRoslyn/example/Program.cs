@@ -37,6 +37,13 @@ namespace ParserExample
 			bool vb = fileName.EndsWith(".vb", StringComparison.OrdinalIgnoreCase);
 
 			RoslynSolution solution = vb ? (RoslynSolution)VbSolution.DefaultSolution : CsSolution.DefaultSolution;
+			// REFERENCE=path/Lib.dll registers that assembly; its Lib.xml beside it describes its members.
+			string reference = Environment.GetEnvironmentVariable("REFERENCE");
+			if (!string.IsNullOrEmpty(reference))
+			{
+				solution.BaseDirectory = Path.GetDirectoryName(Path.GetFullPath(reference));
+				solution.RegisterAssembly(Path.GetFileNameWithoutExtension(reference));
+			}
 			RoslynParser parser = vb ? (RoslynParser)new VbParser(solution) : new CsParser(solution);
 			parser.FileName = Path.GetFileName(fileName);
 			parser.Strings = new Lines(lines);

@@ -417,9 +417,8 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
             {
                 try
                 {
-                    // "System.Core" becomes "System.xml" here, because ChangeExtension replaces
-                    // the text after the last dot.
-                    var fileName = Path.ChangeExtension(this.assemblyName, "xml");
+                    // The name keeps its dots: "System.Core" reads "System.Core.xml".
+                    var fileName = this.assemblyName + ".xml";
 
                     var fileInfo = new FileInfo(this.assemblyPath + fileName);
                     if (fileInfo.Exists)

@@ -1,0 +1,7 @@
+class Logger
+{
+    void Log(Microsoft.Build.Framework.BuildMessageEventArgs message)
+    {
+        message.
+    }
+}
