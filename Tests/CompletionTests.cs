@@ -51,7 +51,7 @@ namespace VelneNo.Tests
 		[Fact]
 		public void KeywordsAndCompleteWord()
 		{
-			var cs = new ParserFixture(false, Cs("void Run(string text) {", "whi", "}", "pub"));
+			var cs = new ParserFixture(false, Cs("void Run(string text) {", "whi", "// whi", "}", "pub"));
 			var names = ParserFixture.Names(cs.Complete(cs.After("whi"), CodeCompletionType.CompleteWord).Provider);
 			Assert.Contains("while", names);
 			Assert.Contains("text", names);
@@ -59,6 +59,7 @@ namespace VelneNo.Tests
 			var members = ParserFixture.Names(cs.Complete(cs.After("pub"), CodeCompletionType.CompleteWord).Provider);
 			Assert.Contains("public", members);
 			Assert.DoesNotContain("while", members);
+			Assert.Null(cs.Complete(cs.After("// whi"), CodeCompletionType.CompleteWord).Provider);
 
 			var vb = new ParserFixture(true, Vb("Sub Run()", "Whi", "End Sub"));
 			Assert.Contains("while", ParserFixture.Names(vb.Complete(vb.After("Whi"), CodeCompletionType.CompleteWord).Provider));
@@ -85,8 +86,9 @@ namespace VelneNo.Tests
 		[Fact]
 		public void EventHandlerName()
 		{
-			var cs = new ParserFixture(false, Cs("void Run() {", "button1.Click += ", "}", "void Other() {", "colour = ", "}"));
+			var cs = new ParserFixture(false, Cs("void Run() {", "button1.Click += ", "button1.GotFocus += ", "}", "void Other() {", "colour = ", "}"));
 			Assert.Equal(new[] { "button1_Click;" }, ParserFixture.Names(cs.Complete(cs.After("Click += "), ' ').Provider));
+			Assert.Equal(new[] { "button1_GotFocus;" }, ParserFixture.Names(cs.Complete(cs.After("GotFocus += "), ' ').Provider));
 			Assert.Null(cs.Complete(cs.After("colour = "), ' ').Provider);
 		}
 
@@ -112,6 +114,9 @@ namespace VelneNo.Tests
 			var e = cs.Complete(cs.After("List<"), '<');
 			Assert.Equal("System.Collections.Generic.List<T>", ((ListMember)e.Provider[0]).DisplayText);
 			Assert.Null(cs.Complete(cs.After("a <"), '<').Provider);
+
+			var vb = new ParserFixture(true, Vb("Sub Run()", "Dim d As System.Collections.Generic.Dictionary(Of String, ", "End Sub"));
+			Assert.Equal("Dictionary", ParserFixture.Names(vb.Complete(vb.After("(Of String, "), CodeCompletionType.GenericParameter).Provider).Single());
 		}
 
 		[Fact]
@@ -156,7 +161,7 @@ namespace VelneNo.Tests
 		{
 			string dir = Path.Combine(Path.GetTempPath(), "DocLibTest");
 			Directory.CreateDirectory(dir);
-			var tree = CSharpSyntaxTree.ParseText("namespace DocLib { public class Widget { /// <summary>Turns the widget.</summary>\r\npublic void Turn() { } } }");
+			var tree = CSharpSyntaxTree.ParseText("namespace DocLib { public class Widget { /// <summary>Turns the widget.</summary>\r\npublic void Turn() { }\r\npublic void Stop() { } } }");
 			var compilation = CSharpCompilation.Create("Doc.Lib", new[] { tree }, new[] { MetadataReference.CreateFromFile(typeof(object).Assembly.Location) }, new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary));
 			using (var dll = File.Create(Path.Combine(dir, "Doc.Lib.dll")))
 			using (var xml = File.Create(Path.Combine(dir, "Doc.Lib.xml")))
@@ -166,7 +171,9 @@ namespace VelneNo.Tests
 			solution.AssemblySearchPaths = new[] { dir };
 			Assert.True(solution.RegisterAssembly("Doc.Lib"));
 			var cs = new ParserFixture(solution, false, "class C {", "void Run(DocLib.Widget w) {", "w.", "}", "}");
-			Assert.EndsWith("\r\nTurns the widget.", Entry(cs.Complete(cs.After("w."), '.').Provider, "Turn").Description);
+			var provider = cs.Complete(cs.After("w."), '.').Provider;
+			Assert.EndsWith("\r\nTurns the widget.", Entry(provider, "Turn").Description);
+			Assert.DoesNotContain("\r\n", Entry(provider, "Stop").Description);
 		}
 
 		[Fact]
@@ -188,11 +195,13 @@ namespace VelneNo.Tests
 		[Fact]
 		public void CsSwitchBody()
 		{
-			var cs = new ParserFixture(false, Cs("void Run() {", "switch (colour)", "{", "}", "}"));
+			var cs = new ParserFixture(false, Cs("void Run() {", "switch (colour)", "{", "}", "DayOfWeek day = 0;", "switch (day)", "}"));
 			string code;
 			Assert.True(cs.Parser.ProcessSnippetBody(cs.Lines[12], cs.After("switch (colour"), out code));
 			Assert.Equal("case Colour.Red: \r\nbreak;\r\ncase Colour.Green: \r\nbreak;\r\ncase Colour.Blue: \r\nbreak;\r\ndefault:\r\nbreak;", code);
 			Assert.False(cs.Parser.ProcessSnippetBody(cs.Lines[12], cs.After("switch"), out code));
+			Assert.True(cs.Parser.ProcessSnippetBody(cs.Lines[16], cs.After("switch (day"), out code));
+			Assert.Contains("case DayOfWeek.Monday: \r\nbreak;\r\n", code);
 		}
 	}
 }
