@@ -150,7 +150,7 @@ namespace VelneNo.Tests
 			var cs = new ParserFixture(false, Cs());
 			var snippets = (ListMembers)cs.Complete(cs.After("Colour colour;"), CodeCompletionType.SnippetsCompletion).Provider;
 			snippets.SelIndex = ParserFixture.Names(snippets).IndexOf("for");
-			Assert.StartsWith("for (int i = 0; i < |;", snippets.Close(default, default).Text);
+			Assert.Equal("for (int i = 0; i < |; i++)\r\n{\r\n}", snippets.Close(default, default).Text);
 
 			var vb = new ParserFixture(true, Vb());
 			Assert.Contains("If", ParserFixture.Names(vb.Complete(vb.After("Inherits Base"), CodeCompletionType.SnippetsCompletion).Provider));

@@ -34,6 +34,7 @@ namespace VelneNo.Syntax.CodeCompletion
 	/// <summary>
 	/// Snippets loaded from XML of the form
 	/// &lt;CodeSnippets&gt;&lt;CodeSnippet Name="..." Description="..."&gt;code&lt;/CodeSnippet&gt;&lt;/CodeSnippets&gt;.
+	/// XML reads line breaks as LF; the code gets CR LF, as the other templates have.
 	/// </summary>
 	public class CodeSnippets : ListMembers, ICodeSnippetsProvider
 	{
@@ -42,7 +43,7 @@ namespace VelneNo.Syntax.CodeCompletion
 			var document = new XmlDocument();
 			document.Load(reader);
 			foreach (XmlElement node in document.GetElementsByTagName("CodeSnippet"))
-				Add(new CodeSnippetMember(this, node.GetAttribute("Name"), node.GetAttribute("Description"), node.InnerText.Trim('\r', '\n')));
+				Add(new CodeSnippetMember(this, node.GetAttribute("Name"), node.GetAttribute("Description"), node.InnerText.Trim('\r', '\n').Replace("\r\n", "\n").Replace("\n", "\r\n")));
 		}
 
 		public override string GetText(int index)
