@@ -100,9 +100,15 @@ namespace ParserExample
 			var provider = e.Provider;
 			if (provider is ParameterInfo)
 				Console.WriteLine("overload {0} of {1}, argument {2}", provider.SelIndex, provider.Count, ((ParameterInfo)provider).CurrentParamIndex);
-			for (int i = 0; provider != null && i < provider.Count && i < 40; i++)
+			// A word list shows, as an editor does, the entries that start with the word typed so far.
+			bool words = e.CompletionType == CodeCompletionType.CompleteWord || e.CompletionType == CodeCompletionType.MembersCompletion;
+			string typed = words && e.StartPosition.Y == position.Y && e.StartPosition.X < position.X ? lines[position.Y].Substring(e.StartPosition.X, position.X - e.StartPosition.X) : string.Empty;
+			for (int i = 0, shown = 0; provider != null && i < provider.Count && shown < 40; i++)
 			{
 				var member = provider[i] as ListMember;
+				if (member != null && !member.Name.StartsWith(typed, StringComparison.OrdinalIgnoreCase))
+					continue;
+				shown++;
 				Console.WriteLine(member != null ? string.Format("{0}{1} | {2} | {3} | {4} | +{5} | {6}", member.Name, member.GetParamText(false), member.DisplayText, member.Qualifier, member.DataType, member.Overloads, member.Description.Replace("\r\n", " ")) : Convert.ToString(provider[i]));
 			}
 			// A fifth argument chooses that entry as the user would and prints the text it inserts.
@@ -136,7 +142,7 @@ namespace ParserExample
 
 		private static string Format(Point p)
 		{
-			return string.Format("({0},{1})", p.Y + 1, p.X + 1);
+			return string.Format("({0},{1})", p.Y + 1, p.X == int.MaxValue ? "end" : (p.X + 1).ToString());
 		}
 
 		private static string Format(IRange range)
