@@ -141,19 +141,27 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
 		}
 	}
 
-	sealed class CsLocalListMember : CsListMember
+	/// <summary>
+	/// A local variable or parameter: its name with the qualifier that tells which, and its type.
+	/// </summary>
+	class CsVariableListMember : CsListMember
 	{
-		public CsLocalListMember(IListMembers owner, bool fullDescription) : base(owner, fullDescription) { }
+		private readonly string qualifier;
+
+		protected CsVariableListMember(IListMembers owner, bool fullDescription, string qualifier) : base(owner, fullDescription)
+		{
+			this.qualifier = qualifier;
+		}
 
 		public override void Fill(ISymbol symbol)
 		{
 			base.Fill(symbol);
-			Qualifier = "(local variable)";
+			Qualifier = qualifier;
 			DisplayText = symbol.Name;
 
-			var local = symbol as ILocalSymbol;
-			if (local != null)
-				DataType = local.Type.ToString();
+			var type = symbol is ILocalSymbol ? ((ILocalSymbol)symbol).Type : symbol is IParameterSymbol ? ((IParameterSymbol)symbol).Type : null;
+			if (type != null)
+				DataType = type.ToString();
 		}
 
 		protected override int GetImageIndex(ISymbol symbol)
@@ -167,30 +175,14 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
 		}
 	}
 
-	sealed class CsParameterListMember : CsListMember
+	sealed class CsLocalListMember : CsVariableListMember
 	{
-		public CsParameterListMember(IListMembers owner, bool fullDescription) : base(owner, fullDescription) { }
+		public CsLocalListMember(IListMembers owner, bool fullDescription) : base(owner, fullDescription, "(local variable)") { }
+	}
 
-		public override void Fill(ISymbol symbol)
-		{
-			base.Fill(symbol);
-			Qualifier = "(parameter)";
-			DisplayText = symbol.Name;
-
-			var parameter = symbol as IParameterSymbol;
-			if (parameter != null)
-				DataType = parameter.Type.ToString();
-		}
-
-		protected override int GetImageIndex(ISymbol symbol)
-		{
-			return 31;
-		}
-
-		protected override int GetMemberType(ISymbol symbol)
-		{
-			return 13;
-		}
+	sealed class CsParameterListMember : CsVariableListMember
+	{
+		public CsParameterListMember(IListMembers owner, bool fullDescription) : base(owner, fullDescription, "(parameter)") { }
 	}
 
 	#endregion
