@@ -561,6 +561,7 @@ namespace SampleBrowser
             string url = e.Link.LinkData as string;
             if (url != null)
             {
+                if (Environment.OSVersion.Platform == PlatformID.Unix) Process.Start("xdg-open", url); else
                 Process.Start(url);
             }
         }
@@ -755,7 +756,7 @@ namespace SampleBrowser
             this.laVisualStudio2008.Name = "laVisualStudio2008";
             this.laVisualStudio2008.Size = new System.Drawing.Size(98, 13);
             this.laVisualStudio2008.TabIndex = 5;
-            this.laVisualStudio2008.Text = "Visual Studio 2004 - 2015:";
+            this.laVisualStudio2008.Text = "Visual Studio 2008:";
             // 
             // panel4
             // 
