@@ -100,9 +100,12 @@ namespace ParserExample
 			var provider = e.Provider;
 			if (provider is ParameterInfo)
 				Console.WriteLine("overload {0} of {1}, argument {2}", provider.SelIndex, provider.Count, ((ParameterInfo)provider).CurrentParamIndex);
-			// A word list shows, as an editor does, the entries that start with the word typed so far.
+			// A word list shows, as an editor does, the entries that start with the word typed so far
+			// (all entries when none does).
 			bool words = e.CompletionType == CodeCompletionType.CompleteWord || e.CompletionType == CodeCompletionType.MembersCompletion;
-			string typed = words && e.StartPosition.Y == position.Y && e.StartPosition.X < position.X ? lines[position.Y].Substring(e.StartPosition.X, position.X - e.StartPosition.X) : string.Empty;
+			string typed = words && e.StartPosition.Y == position.Y && e.StartPosition.X < position.X ? lines[position.Y].Substring(e.StartPosition.X, position.X - e.StartPosition.X).Trim() : string.Empty;
+			if (provider == null || !Enumerable.Range(0, provider.Count).Any(i => provider[i].ToString().StartsWith(typed, StringComparison.OrdinalIgnoreCase)))
+				typed = string.Empty;
 			for (int i = 0, shown = 0; provider != null && i < provider.Count && shown < 40; i++)
 			{
 				var member = provider[i] as ListMember;
