@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
-using System.Threading;
 using Microsoft.CodeAnalysis;
 using VelneNo.Common;
 using VelneNo.Syntax;
@@ -15,36 +14,10 @@ namespace VelneNo.Tests
 {
 	public class ParserTests
 	{
-		private sealed class Lines : IStrings, INotifier
-		{
-			public readonly List<string> List;
-			public readonly ManualResetEvent Parsed = new ManualResetEvent(false);
-
-			public Lines(string text) { List = text.Replace("\r\n", "\n").Split('\n').ToList(); }
-			public string Text { get { return string.Join("\r\n", List); } }
-			public int Count { get { return List.Count; } }
-			public string this[int index] { get { return List[index]; } }
-
-			public void Notification(object sender, EventArgs e)
-			{
-				var args = e as SyntaxParserEventArgs;
-				if (args != null && args.Semantic)
-					Parsed.Set();
-			}
-		}
-
-		private static RoslynParser Parse(string text, bool vb = false, RoslynSolution solution = null, string fileName = null)
+		private static RoslynParser Parse(string text, bool vb = false, RoslynSolution solution = null)
 		{
 			solution = solution ?? (vb ? (RoslynSolution)new VbSolution() : new CsSolution());
-			RoslynParser parser = vb ? (RoslynParser)new VbParser(solution) : new CsParser(solution);
-			var lines = new Lines(text);
-			parser.FileName = fileName ?? (vb ? "test.vb" : "test.cs");
-			parser.Strings = lines;
-			parser.AddNotifier(lines);
-			parser.Options |= ParserOptions.NeedNotifyTextParsed;
-			parser.ReparseText();
-			Assert.True(lines.Parsed.WaitOne(60000), "parse did not finish");
-			return parser;
+			return new ParserFixture(solution, vb, text.Split('\n')).Parser;
 		}
 
 		private static string Styles(SyntaxParser parser, int line)
@@ -134,7 +107,7 @@ namespace VelneNo.Tests
 			Assert.Equal(2, node.GetLocation().GetLineSpan().StartLinePosition.Line);
 
 			node = (SyntaxNode)parser.FindDeclaration(string.Empty, new Point(8, 3));
-			Assert.Equal("test.cs", node.SyntaxTree.FilePath);
+			Assert.Equal("Test.cs", node.SyntaxTree.FilePath);
 			Assert.Equal("m", node.ToString());
 
 			Assert.Null(parser.FindDeclaration(string.Empty, new Point(5, 40)));
