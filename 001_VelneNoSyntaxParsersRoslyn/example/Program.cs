@@ -15,10 +15,11 @@ using VelneNo.Syntax.Parsers.Roslyn.CodeCompletion;
 namespace ParserExample
 {
 	/// <summary>
-	/// Usage: ParserExample FILE.cs|FILE.vb LINE COLUMN [CHAR]
+	/// Usage: ParserExample FILE.cs|FILE.vb LINE COLUMN [CHAR|TYPE|AutoComplete|SnippetBody [ENTRY]]
 	/// Sets up a parser as an editor does and prints what it finds in the file; LINE and COLUMN
 	/// are one-based, CHAR is the character typed just before the position (default: a request
-	/// for the word at the position).
+	/// for the word at the position); TYPE names a CodeCompletionType (QuickInfo...), AutoComplete and
+	/// SnippetBody ask for the code that closes a block or fills a switch, ENTRY chooses a list entry.
 	/// </summary>
 	internal static class Program
 	{
@@ -26,7 +27,7 @@ namespace ParserExample
 		{
 			if (args.Length < 3)
 			{
-				Console.Error.WriteLine("usage: ParserExample FILE.cs|FILE.vb LINE COLUMN [CHAR]");
+				Console.Error.WriteLine("usage: ParserExample FILE.cs|FILE.vb LINE COLUMN [CHAR|TYPE|AutoComplete|SnippetBody [ENTRY]]");
 				return 2;
 			}
 
@@ -36,6 +37,13 @@ namespace ParserExample
 			bool vb = fileName.EndsWith(".vb", StringComparison.OrdinalIgnoreCase);
 
 			RoslynSolution solution = vb ? (RoslynSolution)VbSolution.DefaultSolution : CsSolution.DefaultSolution;
+			// REFERENCE=path/Lib.dll registers that assembly; its Lib.xml beside it describes its members.
+			string reference = Environment.GetEnvironmentVariable("REFERENCE");
+			if (!string.IsNullOrEmpty(reference))
+			{
+				solution.BaseDirectory = Path.GetDirectoryName(Path.GetFullPath(reference));
+				solution.RegisterAssembly(Path.GetFileNameWithoutExtension(reference));
+			}
 			RoslynParser parser = vb ? (RoslynParser)new VbParser(solution) : new CsParser(solution);
 			parser.FileName = Path.GetFileName(fileName);
 			parser.Strings = new Lines(lines);
@@ -75,18 +83,45 @@ namespace ParserExample
 			else
 				Console.WriteLine("none");
 
+			string code;
+			if (args.Length > 3 && (args[3] == "AutoComplete" || args[3] == "SnippetBody"))
+			{
+				bool done = args[3] == "AutoComplete" ? parser.ProcessAutoComplete(lines[position.Y], position, out code) : parser.ProcessSnippetBody(lines[position.Y], position, out code);
+				Console.WriteLine("== {0}: {1}\r\n{2}", args[3], done, code);
+				return 0;
+			}
 			var e = new CodeCompletionArgs();
-			if (args.Length > 3)
+			if (args.Length > 3 && args[3].Length == 1)
 				e.KeyChar = args[3][0];
 			else
-				e.CompletionType = CodeCompletionType.CompleteWord;
+				e.CompletionType = args.Length > 3 ? (CodeCompletionType)Enum.Parse(typeof(CodeCompletionType), args[3]) : CodeCompletionType.CompleteWord;
 			parser.CodeCompletion(lines[position.Y], null, position, e);
 			Console.WriteLine("== completion ({0}) {1}..{2}", e.CompletionType, Format(e.StartPosition), Format(e.EndPosition));
 			var provider = e.Provider;
-			for (int i = 0; provider != null && i < provider.Count && i < 40; i++)
+			if (provider is ParameterInfo)
+				Console.WriteLine("overload {0} of {1}, argument {2}", provider.SelIndex, provider.Count, ((ParameterInfo)provider).CurrentParamIndex);
+			// A word list shows, as an editor does, the entries that start with the word typed so far
+			// (all entries when none does).
+			bool words = e.CompletionType == CodeCompletionType.CompleteWord || e.CompletionType == CodeCompletionType.MembersCompletion;
+			string typed = words && e.StartPosition.Y == position.Y && e.StartPosition.X < position.X ? lines[position.Y].Substring(e.StartPosition.X, position.X - e.StartPosition.X).Trim() : string.Empty;
+			if (provider == null || !Enumerable.Range(0, provider.Count).Any(i => provider[i].ToString().StartsWith(typed, StringComparison.OrdinalIgnoreCase)))
+				typed = string.Empty;
+			for (int i = 0, shown = 0; provider != null && i < provider.Count && shown < 40; i++)
 			{
 				var member = provider[i] as ListMember;
-				Console.WriteLine(member != null ? string.Format("{0} | {1}", member.Name, member.Description.Replace("\r\n", " ")) : Convert.ToString(provider[i]));
+				if (member != null && !member.Name.StartsWith(typed, StringComparison.OrdinalIgnoreCase))
+					continue;
+				shown++;
+				Console.WriteLine(member != null ? string.Format("{0}{1} | {2} | {3} | {4} | +{5} | {6}", member.Name, member.GetParamText(false), member.DisplayText, member.Qualifier, member.DataType, member.Overloads, member.Description.Replace("\r\n", " ")) : Convert.ToString(provider[i]));
+			}
+			// A fifth argument chooses that entry as the user would and prints the text it inserts.
+			var list = provider as ListMembers;
+			if (list != null && args.Length > 4)
+			{
+				for (list.SelIndex = 0; list.SelIndex < list.Count && list[list.SelIndex].Name != args[4]; list.SelIndex++)
+					;
+				var closing = list.Close(e.StartPosition, e.EndPosition);
+				Console.WriteLine("== chosen {0}..{1}:\r\n{2}", Format(closing.StartPosition), Format(closing.EndPosition), closing.Text);
 			}
 			return 0;
 		}
@@ -110,7 +145,7 @@ namespace ParserExample
 
 		private static string Format(Point p)
 		{
-			return string.Format("({0},{1})", p.Y + 1, p.X + 1);
+			return string.Format("({0},{1})", p.Y + 1, p.X == int.MaxValue ? "end" : (p.X + 1).ToString());
 		}
 
 		private static string Format(IRange range)

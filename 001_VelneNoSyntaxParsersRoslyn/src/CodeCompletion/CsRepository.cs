@@ -245,9 +245,10 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
                             IsXmlCommentArea(trivia))
                         {
                             var token = tree.GetRoot().FindToken(pos);
-                            // The trivia is leading trivia of the member's first token, so its
-                            // parent must be a member declaration; otherwise nothing is offered.
-                            var node = token.Parent as MemberDeclarationSyntax;
+                            // The trivia is leading trivia of the member's first token, so the
+                            // nearest member declaration holding that token is the member (the
+                            // token's parent is a type for "void M()"); otherwise nothing is offered.
+                            var node = token.Parent?.FirstAncestorOrSelf<MemberDeclarationSyntax>();
                             if (node != null)
                             {
                                 string text = GetCommentTemplateForNode(node, comment);
@@ -372,17 +373,15 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
                             // Symbols are looked up at the event name's position so the event
                             // itself is among the recommendations, then filtered by name in
                             // FillDelegate.
-                            delegateSymbols = Recommender.GetRecommendedSymbolsAtPosition(model,
-                                                                                    (assignmentExpression.Left as IdentifierNameSyntax).Identifier.SpanStart,
-                                                                                    roslynSolution.Workspace);
+                            delegateSymbols = Recommender.GetRecommendedSymbolsAtPositionAsync(Document,
+                                                                                    (assignmentExpression.Left as IdentifierNameSyntax).Identifier.SpanStart).Result;
                         }
                         else
                         if (assignmentExpression.Left is MemberAccessExpressionSyntax)
                         {
                             prevName = (assignmentExpression.Left as MemberAccessExpressionSyntax).Name.Identifier.Text;
-                            delegateSymbols = Recommender.GetRecommendedSymbolsAtPosition(model,
-                                                                                    (assignmentExpression.Left as MemberAccessExpressionSyntax).Name.SpanStart,
-                                                                                    roslynSolution.Workspace);
+                            delegateSymbols = Recommender.GetRecommendedSymbolsAtPositionAsync(Document,
+                                                                                    (assignmentExpression.Left as MemberAccessExpressionSyntax).Name.SpanStart).Result;
                         }
 
                         GetFullName(eventDeclNode, assignmentExpression.Left, ref fullName);                        
@@ -497,7 +496,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
             }
             // Recommendations are requested at the possibly adjusted position so they match the
             // range being replaced.
-            IEnumerable<ISymbol> symbols = Recommender.GetRecommendedSymbolsAtPosition(model, position, roslynSolution.Workspace);
+            IEnumerable<ISymbol> symbols = Recommender.GetRecommendedSymbolsAtPositionAsync(Document, position).Result;
             if (symbols == null)
                 return null;
 
@@ -651,8 +650,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
                 {
                     var memberExpr = (MemberAccessExpressionSyntax) invokeExpr.Expression;
                     int position = memberExpr.Name.SpanStart;
-                    var symbols = Recommender.GetRecommendedSymbolsAtPosition(model, position,
-                                                                        roslynSolution.Workspace);
+                    var symbols = Recommender.GetRecommendedSymbolsAtPositionAsync(Document, position).Result;
                     string name = memberExpr.Name.ToString();
                     foreach (var symbol in symbols)
                     {
@@ -695,6 +693,42 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
                 }
             }
             return null;
+        }
+
+        /// <summary>
+        /// Lists the overloads of the call around the caret, selecting the overload that fits the
+        /// typed arguments (the first when none does) and the argument the caret is in. The range
+        /// is the statement holding the call. Returns null outside a call's argument list.
+        /// </summary>
+        protected override IListMembers ParameterInfo(ref int position, ref int endPos)
+        {
+            SemanticModel model;
+            SyntaxTree compilationUnit;
+            if (!GetModel(out model, out compilationUnit) || position <= 0 || IsCommentArea(compilationUnit, position))
+                return null;
+
+            SyntaxNode node = compilationUnit.GetRoot().FindToken(position - 1).Parent;
+            var fullInfo = new CsFullParamInfo(model, node, position);
+            if (fullInfo.Symbols.IsDefaultOrEmpty)
+                return null;
+
+            CsParameterInfo paramInfo = new CsParameterInfo();
+            paramInfo.ShowParams = true;
+            var symbolInfo = new ContainingSymbolInfo(model, node);
+            foreach (var symbol in fullInfo.Symbols)
+            {
+                CsListMember member = paramInfo.CreateListMember(symbol.Kind);
+                member.Info = symbolInfo;
+                member.Name = symbol.Name;
+                member.Fill(symbol);
+                paramInfo.Add(member);
+            }
+            paramInfo.SelIndex = Math.Max(fullInfo.SelectedSymbolIndex, 0);
+            paramInfo.CurrentParamIndex = fullInfo.SelectedArgumentIndex;
+            paramInfo.Images = Images;
+            position = fullInfo.StartPosition;
+            endPos = fullInfo.EndPosition;
+            return paramInfo;
         }
 
         /// <summary>
