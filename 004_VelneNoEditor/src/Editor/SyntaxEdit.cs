@@ -690,15 +690,18 @@ namespace VelneNo.Editor
 		}
 
 		/// <summary>
-		/// Goes to the next or previous bookmark; one in another source gets the focus to the
-		/// editor on this form that shows that source.
+		/// Goes to the next or previous bookmark, dropping the selection; one in another source
+		/// gets the focus to the editor on this form that shows that source.
 		/// </summary>
 		private void GotoBookMark(bool forward)
 		{
 			var dest = BookMarkManager.SharedBookMarks.GotoBookMark(source, forward);
-			var edit = dest != null && dest != source ? FindEditor(FindForm(), dest) : null;
+			var edit = dest == source ? this : dest != null ? FindEditor(FindForm(), dest) : null;
 			if (edit != null)
+			{
+				edit.anchor = null;
 				edit.Focus();
+			}
 		}
 
 		private static SyntaxEdit FindEditor(Control parent, TextSource.TextSource source)
