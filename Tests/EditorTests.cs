@@ -179,6 +179,7 @@ namespace VelneNo.Tests
 				finally
 				{
 					BookMarkManager.SharedBookMarks.Activate -= activate;
+					a.Source.BookMarks.Shared = b.Source.BookMarks.Shared = false;
 				}
 			}
 		}
