@@ -548,10 +548,11 @@ namespace SampleBrowser
             {
                 FileInfo fileInfo = new FileInfo(fileName);
                 // The file is checked again because it may have been removed since the sample was
-                // shown. Process.Start opens it through the shell, so an .exe runs directly.
+                // shown. Process.Start opens it through the shell, so an .exe runs directly; the
+                // native separators give Mono's runtime the exe's own folder as application base.
                 if (fileInfo.Exists)
                 {
-                    Process.Start(fileName);
+                    Process.Start(fileName.Replace('\\', Path.DirectorySeparatorChar));
                 }
             }
         }
