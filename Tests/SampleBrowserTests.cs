@@ -113,7 +113,10 @@ namespace VelneNo.Tests
 		{
 			int[] before = Process.GetProcesses().Select(p => p.Id).ToArray();
 			Get<Button>("RunDemoButton").PerformClick();
-			Process demo = Process.GetProcesses().Where(p => !before.Contains(p.Id)).FirstOrDefault(p => Started(p, Root, "MultiDocs.exe"));
+			// Until the child has exec'd, its command line is still the test host's.
+			Process demo = null;
+			for (int i = 0; i < 50 && demo == null; i++, System.Threading.Thread.Sleep(100))
+				demo = Process.GetProcesses().Where(p => !before.Contains(p.Id)).FirstOrDefault(p => Started(p, Root, "MultiDocs.exe"));
 			Assert.NotNull(demo);
 			// Running, not failing to load its libraries beside it.
 			Assert.False(demo.WaitForExit(5000));
