@@ -7,35 +7,34 @@ using VelneNo.Syntax.Lexer;
 
 namespace VelneNo.Editor
 {
+	/// <summary>
+	/// When CustomDraw is raised: after the control has painted.
+	/// </summary>
 	public enum DrawStage
 	{
-		Before,
 		After
 	}
 
 	/// <summary>
-	/// The part being drawn: the whole control or its gutter.
+	/// The part CustomDraw is raised for: the whole control.
 	/// </summary>
 	public enum DrawState
 	{
-		Control,
-		Gutter
+		Control
 	}
 
 	public class CustomDrawEventArgs : EventArgs
 	{
-		public CustomDrawEventArgs(DrawStage drawStage, DrawState drawState, Painter painter, Rectangle rect)
+		public CustomDrawEventArgs(DrawStage drawStage, DrawState drawState, Painter painter)
 		{
 			DrawStage = drawStage;
 			DrawState = drawState;
 			Painter = painter;
-			Rect = rect;
 		}
 
 		public DrawStage DrawStage { get; private set; }
 		public DrawState DrawState { get; private set; }
 		public Painter Painter { get; private set; }
-		public Rectangle Rect { get; private set; }
 	}
 
 	public delegate void CustomDrawEventHandler(object sender, CustomDrawEventArgs e);
@@ -43,7 +42,7 @@ namespace VelneNo.Editor
 	/// <summary>
 	/// Draws on the editor's graphics: frames and text in ForeColor, fills in BackColor.
 	/// </summary>
-	public class Painter
+	public class Painter : IDisposable
 	{
 		private readonly Graphics graphics;
 		private readonly Font font;
@@ -83,9 +82,14 @@ namespace VelneNo.Editor
 			graphics.DrawString(text, font, textBrush, x, y, format);
 		}
 
-		internal Graphics Graphics
+		/// <summary>
+		/// Frees the text brush kept between DrawText calls.
+		/// </summary>
+		public void Dispose()
 		{
-			get { return graphics; }
+			if (textBrush != null)
+				textBrush.Dispose();
+			textBrush = null;
 		}
 	}
 
@@ -105,11 +109,16 @@ namespace VelneNo.Editor
 		internal void Paint(Graphics g)
 		{
 			var edit = Owner;
-			var painter = new Painter(g, edit.Font, SyntaxEdit.Format);
+			using (var painter = new Painter(g, edit.Font, SyntaxEdit.Format))
+				Paint(g, painter);
+		}
+
+		private void Paint(Graphics g, Painter painter)
+		{
+			var edit = Owner;
 			Rectangle text = edit.TextRect;
 			painter.BackColor = edit.BackColor;
 			painter.FillRectangle(0, 0, edit.ClientSize.Width, edit.ClientSize.Height);
-			edit.OnCustomDraw(this, new CustomDrawEventArgs(DrawStage.Before, DrawState.Control, painter, edit.ClientRectangle));
 			int rows = Math.Min(edit.VisibleRows + 1, edit.Rows.Count - edit.TopRow);
 			if (edit.Gutter.Visible)
 				PaintGutter(painter, new Rectangle(text.X, text.Y, edit.Gutter.Width, text.Height), rows);
@@ -162,13 +171,12 @@ namespace VelneNo.Editor
 				ControlPaint.DrawBorder3D(g, bounds, Border3DStyle.Sunken);
 			painter.ForeColor = edit.ForeColor;
 			painter.BackColor = edit.BackColor;
-			edit.OnCustomDraw(this, new CustomDrawEventArgs(DrawStage.After, DrawState.Control, painter, edit.ClientRectangle));
+			edit.OnCustomDraw(this, new CustomDrawEventArgs(DrawStage.After, DrawState.Control, painter));
 		}
 
 		private void PaintGutter(Painter painter, Rectangle rect, int rows)
 		{
 			var edit = Owner;
-			edit.OnCustomDraw(this, new CustomDrawEventArgs(DrawStage.Before, DrawState.Gutter, painter, rect));
 			painter.BackColor = SystemColors.Control;
 			painter.FillRectangle(rect.X, rect.Y, rect.Width, rect.Height);
 			int size = Math.Min(rect.Width, edit.LineHeight) - 6;
@@ -184,7 +192,6 @@ namespace VelneNo.Editor
 					painter.DrawRectangle(x, y, size, size);
 				}
 			}
-			edit.OnCustomDraw(this, new CustomDrawEventArgs(DrawStage.After, DrawState.Gutter, painter, rect));
 		}
 
 		/// <summary>
