@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using Microsoft.CodeAnalysis;
@@ -61,8 +62,10 @@ namespace VelneNo.Tests
 			Assert.DoesNotContain("while", members);
 			Assert.Null(cs.Complete(cs.After("// whi"), CodeCompletionType.CompleteWord).Provider);
 
-			var vb = new ParserFixture(true, Vb("Sub Run()", "Whi", "End Sub"));
+			var vb = new ParserFixture(true, Vb("Sub Run()", "Whi", "Dim s As str", "End Sub"));
 			Assert.Contains("while", ParserFixture.Names(vb.Complete(vb.After("Whi"), CodeCompletionType.CompleteWord).Provider));
+			// VB names are case-insensitive: the keyword and the type are one entry
+			Assert.Single(ParserFixture.Names(vb.Complete(vb.After("As str"), CodeCompletionType.CompleteWord).Provider), n => string.Equals(n, "String", StringComparison.OrdinalIgnoreCase));
 		}
 
 		[Fact]
@@ -77,10 +80,13 @@ namespace VelneNo.Tests
 			Assert.Equal(new object[] { 0, true }, new object[] { closing.StartPosition.X, closing.UseFormat });
 			Assert.Null(cs.Complete(cs.After("int "), ' ').Provider);
 
-			var vb = new ParserFixture(true, Vb().Concat(new[] { "Public Class Derived", "Inherits Base", "Overrides ", "End Class" }).ToArray());
+			var vb = new ParserFixture(true, Vb("Protected Overridable ReadOnly Property Legs As Integer", "Get", "Return 4", "End Get", "End Property")
+				.Concat(new[] { "Public Class Derived", "Inherits Form1", "Overrides ", "End Class" }).ToArray());
 			list = (ListMembers)vb.Complete(vb.After("Overrides "), ' ').Provider;
 			list.SelIndex = ParserFixture.Names(list).IndexOf("Describe");
 			Assert.Contains("Function Describe(", list.Close(vb.After("Overrides "), vb.After("Overrides ")).Text);
+			list.SelIndex = ParserFixture.Names(list).IndexOf("Legs");
+			Assert.Equal("overrides Property Legs As Integer\r\n\tGet\r\n\t|Return MyBase.Legs\r\n\tEnd Get\r\nEnd Property", list.Close(vb.After("Overrides "), vb.After("Overrides ")).Text);
 		}
 
 		[Fact]
@@ -133,11 +139,12 @@ namespace VelneNo.Tests
 		[Fact]
 		public void XmlDocumentationTemplate()
 		{
-			var cs = new ParserFixture(false, Cs("  ///", "public int Add(int a, int b) { return a + b; }", "\t///", "void Run() {", "}"));
+			var cs = new ParserFixture(false, Cs("  ///", "public int Add(int a, int b) { return a + b; }", "\t///", "void Run() {", "\t\t///", "Run();", "}"));
 			var e = cs.Complete(cs.After("  ///"), '/');
 			Assert.Equal("/// <summary>\r\n/// |\r\n/// </summary>\r\n/// <param name=\"a\"></param>\r\n/// <param name=\"b\"></param>\r\n/// <returns></returns>", e.Provider[0]);
 			Assert.Equal(new object[] { 2, 5 }, new object[] { e.StartPosition.X, e.EndPosition.X });
 			Assert.DoesNotContain("returns", (string)cs.Complete(cs.After("\t///"), '/').Provider[0]);
+			Assert.Null(cs.Complete(cs.After("\t\t///"), '/').Provider);
 
 			var vb = new ParserFixture(true, Vb("  '''", "Sub Run(x As Integer)", "End Sub"));
 			Assert.Equal("''' <summary>\r\n''' |\r\n''' </summary>\r\n''' <param name=\"x\"></param>", vb.Complete(vb.After("  '''"), '\'').Provider[0]);

@@ -64,8 +64,8 @@ namespace VelneNo.Tests
 		}
 
 		[Theory]
-		[InlineData(false, "#region Outer\nclass A\n{\n#region Inner\nint x;\n#endregion\n}\n#endregion", "Outer", "Inner")]
-		[InlineData(true, "#Region \"Outer\"\nClass A\n#Region \"Inner\"\nDim x As Integer\n#End Region\nEnd Class\n#End Region", "#Region Outer", "#Region Inner")]
+		[InlineData(false, "#region Outer\nclass A\n{\n#region Inner\nint x;\n#endregion\n}\n#endregion\n#endregion", "Outer", "Inner")]
+		[InlineData(true, "#Region \"Outer\"\nClass A\n#Region \"Inner\"\nDim x As Integer\n#End Region\nEnd Class\n#End Region\n#End Region", "Outer", "Inner")]
 		public void OutlinesNestedRegions(bool vb, string text, string outer, string inner)
 		{
 			var ranges = new List<IRange>();
@@ -74,7 +74,8 @@ namespace VelneNo.Tests
 			var i = ranges.OfType<OutlineRange>().Single(r => r.Text == inner);
 			Assert.Equal(o.Level + 1, i.Level);
 			Assert.Equal(new Point(0, 0), o.StartPoint);
-			Assert.Equal(text.Split('\n').Length - 1, o.EndPoint.Y);
+			// the last line is a stray end, skipped
+			Assert.Equal(text.Split('\n').Length - 2, o.EndPoint.Y);
 			Assert.True(i.StartPoint.Y > o.StartPoint.Y && i.EndPoint.Y < o.EndPoint.Y);
 			// the class block is outlined too
 			Assert.Contains(ranges.OfType<OutlineRange>(), r => r.StartPoint.Y == 1 && r.Text == "...");

@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Collections;
 using System.ComponentModel;
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.Text;
 using Microsoft.CodeAnalysis.VisualBasic;
@@ -44,7 +45,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn
 
         public override ICodeCompletionRepository CreateRepository()
         {
-            return new VbRepository(this.roslynSolution, true, this.SyntaxTree);
+            return new VbRepository(this.roslynSolution, false, this.SyntaxTree);
         }
 
         #endregion
@@ -95,7 +96,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn
         /// </summary>
         private string GetOutlineText(SyntaxTrivia trivia)
         {
-            var res = trivia.ToString().Replace("#region", "").Trim().Replace("\"", "");
+            var res = Regex.Replace(trivia.ToString(), "#region", "", RegexOptions.IgnoreCase).Trim().Replace("\"", "");
             return res != string.Empty ? res : "#region";
         }
 
@@ -124,9 +125,8 @@ namespace VelneNo.Syntax.Parsers.Roslyn
                     texts.Add(text);
                 }
 
-                if (trivia.IsKind(SyntaxKind.EndRegionDirectiveTrivia))
+                if (trivia.IsKind(SyntaxKind.EndRegionDirectiveTrivia) && startIndex >= 0)
                 {
-                    // An unmatched #End Region makes startIndex -1, and the indexer then throws.
                     var typeSpan = new TextSpan(textSpans[startIndex].Start, trivia.Span.End - textSpans[startIndex].Start);
                     text = texts[startIndex];
 

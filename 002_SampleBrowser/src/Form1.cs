@@ -562,8 +562,15 @@ namespace SampleBrowser
             string url = e.Link.LinkData as string;
             if (url != null)
             {
-                if (Environment.OSVersion.Platform == PlatformID.Unix) Process.Start("xdg-open", url); else
-                Process.Start(url);
+                if (Environment.OSVersion.Platform == PlatformID.Unix)
+                {
+                    // Mono cannot shell-open an address; the desktop's opener does.
+                    Process.Start("xdg-open", url);
+                }
+                else
+                {
+                    Process.Start(url);
+                }
             }
         }
 

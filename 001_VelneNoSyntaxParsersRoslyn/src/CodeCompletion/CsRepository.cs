@@ -245,11 +245,12 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
                             IsXmlCommentArea(trivia))
                         {
                             var token = tree.GetRoot().FindToken(pos);
-                            // The trivia is leading trivia of the member's first token, so the
-                            // nearest member declaration holding that token is the member (the
-                            // token's parent is a type for "void M()"); otherwise nothing is offered.
+                            // The nearest member declaration holding the token (the token's parent
+                            // is a type for "void M()") is offered only when the trivia is its own
+                            // leading trivia, i.e. the member starts with that token; a statement
+                            // inside a body gets nothing.
                             var node = token.Parent?.FirstAncestorOrSelf<MemberDeclarationSyntax>();
-                            if (node != null)
+                            if (node != null && node.GetFirstToken() == token)
                             {
                                 string text = GetCommentTemplateForNode(node, comment);
                                 if (text != string.Empty)

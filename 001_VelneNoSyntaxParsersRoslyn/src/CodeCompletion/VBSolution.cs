@@ -23,6 +23,12 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
 			// workspace's current solution being empty before the project is added.
 			return solution.Projects.Single();
 		}
+		public override void RegisterDefaultAssemblies()
+		{
+			base.RegisterDefaultAssemblies();
+			// Modules, CStr and the like bind to the VB runtime.
+			RegisterAssembly("Microsoft.VisualBasic");
+		}
 		/// <summary>
 		/// One instance shared by every caller, created when the type initialises.
 		/// </summary>

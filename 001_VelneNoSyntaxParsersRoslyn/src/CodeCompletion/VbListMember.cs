@@ -264,7 +264,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
 			string qualifier = string.Empty;
 			if (!compact)
 			{
-				qualifier = RemoveStrings(Qualifier, new string[4] { "virtual", "abstract", "mustinherit", "overridable" }, true).Trim();
+				qualifier = RemoveStrings(Qualifier, new string[5] { "Property", "virtual", "abstract", "mustinherit", "overridable" }, true).Trim();
 				string overrides = "overrides";
 				// The case-sensitive search matches only lower-case "overrides".
 				if (qualifier.IndexOf(overrides) < 0) qualifier = JoinWithSpace(qualifier, overrides);

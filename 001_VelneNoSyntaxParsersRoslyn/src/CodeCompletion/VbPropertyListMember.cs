@@ -27,6 +27,10 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
 
 				// Adds the property's own parameters to the entry.
 				FillParameters(member.Parameters);
+				if (member.GetMethod != null)
+					Attributes |= PropertyAttributes.HasGetter;
+				if (member.SetMethod != null)
+					Attributes |= PropertyAttributes.HasSetter;
 			}
 		}
 
