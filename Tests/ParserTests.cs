@@ -94,6 +94,8 @@ namespace VelneNo.Tests
 
 			errors.Clear();
 			Assert.Equal(0, Parse("class A { }").GetSyntaxErrors(errors));
+			// a VB module and CStr bind to the VB runtime
+			Assert.Equal(0, Parse("Module M\nSub Main()\nDim s As String = CStr(1)\nSystem.Console.WriteLine(s)\nEnd Sub\nEnd Module", vb: true).GetSyntaxErrors(errors));
 		}
 
 		[Fact]
