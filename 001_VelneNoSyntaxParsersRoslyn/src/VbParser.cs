@@ -103,7 +103,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn
         /// <summary>
         /// Uses a stack of open regions so nested regions pair correctly: each #End Region closes
         /// the most recently opened #Region. The level is taken after it is decremented, so it is
-        /// the outer depth.
+        /// the outer depth. An #End Region with nothing open is skipped.
         /// </summary>
         protected override void OutlineRegions(IList<IRange> ranges, SpanResolver resolver, SyntaxNode node, int level)
         {
