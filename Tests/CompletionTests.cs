@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using Microsoft.CodeAnalysis;
@@ -52,10 +53,16 @@ namespace VelneNo.Tests
 		[Fact]
 		public void KeywordsAndCompleteWord()
 		{
-			var cs = new ParserFixture(false, Cs("void Run(string text) {", "whi", "// whi", "}", "pub"));
-			var names = ParserFixture.Names(cs.Complete(cs.After("whi"), CodeCompletionType.CompleteWord).Provider);
+			var cs = new ParserFixture(false, Cs("void ShowDemo() { }", "void Run(string text) {", "whi", "// whi", "}", "pub"));
+			var provider = cs.Complete(cs.After("whi"), CodeCompletionType.CompleteWord).Provider;
+			var names = ParserFixture.Names(provider);
 			Assert.Contains("while", names);
 			Assert.Contains("text", names);
+			// only the leading namespace and type are cut from a member's display text
+			Assert.Equal("ShowDemo", Entry(provider, "ShowDemo").DisplayText);
+			// a field of an enum type is a field, not an enum member
+			Assert.Equal(new object[] { "Field", 8 }, new object[] { Entry(provider, "colour").Qualifier, Entry(provider, "colour").MemberType });
+			Assert.NotNull(cs.Complete(new Point(0, 0), CodeCompletionType.CompleteWord).Provider);
 			Assert.Contains("while", ParserFixture.Names(cs.Complete(cs.After("whi"), 'i').Provider));
 			var members = ParserFixture.Names(cs.Complete(cs.After("pub"), CodeCompletionType.CompleteWord).Provider);
 			Assert.Contains("public", members);
@@ -63,9 +70,19 @@ namespace VelneNo.Tests
 			Assert.Null(cs.Complete(cs.After("// whi"), CodeCompletionType.CompleteWord).Provider);
 
 			var vb = new ParserFixture(true, Vb("Sub Run()", "Whi", "Dim s As str", "End Sub"));
-			Assert.Contains("while", ParserFixture.Names(vb.Complete(vb.After("Whi"), CodeCompletionType.CompleteWord).Provider));
+			names = ParserFixture.Names(vb.Complete(vb.After("Whi"), CodeCompletionType.CompleteWord).Provider);
+			Assert.Equal(new[] { true, true, true, false }, new[] { "while", "next", "redim", "namespace" }.Select(names.Contains).ToArray());
 			// VB names are case-insensitive: the keyword and the type are one entry
 			Assert.Single(ParserFixture.Names(vb.Complete(vb.After("As str"), CodeCompletionType.CompleteWord).Provider), n => string.Equals(n, "String", StringComparison.OrdinalIgnoreCase));
+
+			vb = new ParserFixture(true, "Imports System", "Namespace Demo", "Nam", "Class Form1", "Private day As DayOfWeek", "Sub ShowDemo()", "End Sub", "Sub Run()",
+				"Dim items As New System.Collections.Generic.List(Of System.Text.StringBuilder)", "Whi", "End Sub", "End Class", "End Namespace");
+			provider = vb.Complete(vb.After("Whi"), CodeCompletionType.CompleteWord).Provider;
+			Assert.Equal(new object[] { "Public Sub ShowDemo", "Field", 8, "List(Of StringBuilder)" }, new object[] { Entry(provider, "ShowDemo").DisplayText, Entry(provider, "day").Qualifier, Entry(provider, "day").MemberType, Entry(provider, "items").DataType });
+			// in a namespace, after "Nam" on the third line
+			names = ParserFixture.Names(vb.Complete(new Point(3, 2), CodeCompletionType.CompleteWord).Provider);
+			Assert.Equal(new[] { true, false }, new[] { "namespace", "next" }.Select(names.Contains).ToArray());
+			Assert.NotNull(vb.Complete(new Point(0, 0), CodeCompletionType.CompleteWord).Provider);
 		}
 
 		[Fact]
@@ -84,7 +101,7 @@ namespace VelneNo.Tests
 				.Concat(new[] { "Public Class Derived", "Inherits Form1", "Overrides ", "End Class" }).ToArray());
 			list = (ListMembers)vb.Complete(vb.After("Overrides "), ' ').Provider;
 			list.SelIndex = ParserFixture.Names(list).IndexOf("Describe");
-			Assert.Contains("Function Describe(", list.Close(vb.After("Overrides "), vb.After("Overrides ")).Text);
+			Assert.Equal("overrides Function Describe(ByVal depth As Integer) As String\r\n\t|Return MyBase.Describe(depth)\r\nEnd Function", list.Close(vb.After("Overrides "), vb.After("Overrides ")).Text);
 			list.SelIndex = ParserFixture.Names(list).IndexOf("Legs");
 			Assert.Equal("overrides Property Legs As Integer\r\n\tGet\r\n\t|Return MyBase.Legs\r\n\tEnd Get\r\nEnd Property", list.Close(vb.After("Overrides "), vb.After("Overrides ")).Text);
 		}
@@ -101,12 +118,14 @@ namespace VelneNo.Tests
 		[Fact]
 		public void ParameterInfoOfCall()
 		{
-			var cs = new ParserFixture(false, Cs("void Run() {", "Math.Max(1, ", "}", "void Other() {", "if (", "}"));
+			var cs = new ParserFixture(false, Cs("void Run() {", "Math.Max(1, ", "}", "void Other() {", "if (", "}", "void Note() {", "Math.Max(1, // one,", "2); }"));
 			var info = (ParameterInfo)cs.Complete(cs.After("Max(1, "), ',').Provider;
 			Assert.True(info.Count > 1 && ParserFixture.Names(info).All(n => n == "Max"));
 			Assert.Equal(new[] { 0, 1 }, new[] { info.SelIndex, info.CurrentParamIndex });
 			Assert.Equal(0, ((ParameterInfo)cs.Complete(cs.After("Max("), '(').Provider).CurrentParamIndex);
 			Assert.Null(cs.Complete(cs.After("if ("), '(').Provider);
+			// nor at the end of a comment after code
+			Assert.Null(cs.Complete(cs.After("one,"), ',').Provider);
 
 			var vb = new ParserFixture(true, Vb("Sub Run()", "Math.Max(1, ", "End Sub"));
 			info = (ParameterInfo)vb.Complete(vb.After("Max(1, "), ',').Provider;

@@ -47,6 +47,17 @@ namespace VelneNo.Tests
 			Assert.Contains("Comments:/", line);
 			Assert.Contains("PreProcessor:#", Styles(parser, 4));
 			Assert.Contains("Types:A Operators:{", Styles(parser, 5));
+
+			// two reparses in quick succession: the earlier pass is cancelled and only the later
+			// one publishes its semantic colours
+			var semantic = new Counter();
+			parser.AddNotifier(semantic);
+			parser.ReparseText();
+			parser.ReparseText();
+			for (int i = 0; i < 600 && semantic.Count == 0; i++)
+				System.Threading.Thread.Sleep(100);
+			System.Threading.Thread.Sleep(2000);
+			Assert.Equal(1, semantic.Count);
 		}
 
 		[Fact]
@@ -94,6 +105,7 @@ namespace VelneNo.Tests
 
 			errors.Clear();
 			Assert.Equal(0, Parse("class A { }").GetSyntaxErrors(errors));
+			Assert.Empty(((RoslynRepository)new CsParser(new CsSolution()).CompletionRepository).GetDiagnostics());
 			// a VB module and CStr bind to the VB runtime
 			Assert.Equal(0, Parse("Module M\nSub Main()\nDim s As String = CStr(1)\nSystem.Console.WriteLine(s)\nEnd Sub\nEnd Module", vb: true).GetSyntaxErrors(errors));
 		}
@@ -103,7 +115,7 @@ namespace VelneNo.Tests
 		{
 			var solution = new CsSolution();
 			solution.AddDocument("other.cs", "class Other\n{\n    public static int Value;\n}");
-			var parser = Parse("class A\n{\n    int n = Other.Value;\n    int m;\n}", solution: solution);
+			var parser = Parse("class A : Other\n{\n    int n = Other.Value;\n    int m;\n    int k = System.Math.Abs(Value);\n}", solution: solution);
 
 			var node = (SyntaxNode)parser.FindDeclaration(string.Empty, new Point(20, 2));
 			Assert.Equal("other.cs", node.SyntaxTree.FilePath);
@@ -112,6 +124,10 @@ namespace VelneNo.Tests
 			node = (SyntaxNode)parser.FindDeclaration(string.Empty, new Point(8, 3));
 			Assert.Equal("Test.cs", node.SyntaxTree.FilePath);
 			Assert.Equal("m", node.ToString());
+
+			// an argument naming a member declared in the other document
+			node = (SyntaxNode)parser.FindDeclaration(string.Empty, new Point(29, 4));
+			Assert.Equal(new object[] { "other.cs", "Value" }, new object[] { node.SyntaxTree.FilePath, node.ToString() });
 
 			Assert.Null(parser.FindDeclaration(string.Empty, new Point(5, 40)));
 		}
@@ -197,7 +213,8 @@ namespace VelneNo.Tests
 		private sealed class Counter : INotifier
 		{
 			public int Count;
-			public void Notification(object sender, EventArgs e) { Count++; }
+			// a parser's notifications count only when its semantic pass is done
+			public void Notification(object sender, EventArgs e) { if (!(e is SyntaxParserEventArgs) || ((SyntaxParserEventArgs)e).Semantic) Count++; }
 		}
 	}
 }

@@ -183,6 +183,10 @@ namespace VelneNo.Syntax.Parsers.Roslyn
 		{
 			try
 			{
+				// The previous pass is cancelled before its source is replaced, so an older pass
+				// cannot publish its tokens after a newer one.
+				if (parseTokenSource != null)
+					parseTokenSource.Cancel();
 				parseTokenSource = new CancellationTokenSource();
 				var cancellationToken = parseTokenSource.Token;
 

@@ -114,15 +114,15 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
 			}
 			else
 			{
-				// The type name is stripped only after the namespace matched. With NamespaceName
-				// "App" and TypeName "Form1", "App.Form1.Foo()" becomes "Form1.Foo()" and then
-				// "Foo()".
-				if (!string.IsNullOrEmpty(Info.NamespaceName) && display_text.Contains(Info.NamespaceName))
+				// Only the leading qualifier is stripped, and the type name only after the namespace
+				// matched. With NamespaceName "App" and TypeName "Form1", "App.Form1.Foo()" becomes
+				// "Form1.Foo()" and then "Foo()"; "App.Form1.ShowApp()" keeps "ShowApp()".
+				if (!string.IsNullOrEmpty(Info.NamespaceName) && display_text.StartsWith(Info.NamespaceName + ".", StringComparison.Ordinal))
 				{
-					display_text = display_text.Replace(Info.NamespaceName, "").Trim('.');
+					display_text = display_text.Substring(Info.NamespaceName.Length + 1);
 
-					if (!string.IsNullOrEmpty(Info.TypeName) && display_text.Contains(Info.TypeName))
-						display_text = display_text.Replace(Info.TypeName, "").Trim('.');
+					if (!string.IsNullOrEmpty(Info.TypeName) && display_text.StartsWith(Info.TypeName + ".", StringComparison.Ordinal))
+						display_text = display_text.Substring(Info.TypeName.Length + 1);
 				}
 
 				DisplayText = display_text;

@@ -45,13 +45,13 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
 		public override void Fill(ISymbol symbol)
 		{
 			base.Fill(symbol);
-			// Shows "Field" unless the field is a constant or enum-typed.
+			// Shows "Field" unless the field is a constant or an enum member.
 			Qualifier = symbol.Kind.ToString();
 
 			var field = symbol as IFieldSymbol;
 			if (field != null)
 			{
-				if (field.IsConst || field.Type.TypeKind == TypeKind.Enum)
+				if (field.IsConst || field.ContainingType.TypeKind == TypeKind.Enum)
 					Qualifier = string.Empty;
 				DataType = field.Type.ToString();
 			}
@@ -64,7 +64,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
 			{
 				// Enum members are also constant fields, so the enum test must stay ahead of
 				// IsConst. Otherwise they would get the constant icon.
-				if (field.Type.TypeKind == TypeKind.Enum)
+				if (field.ContainingType.TypeKind == TypeKind.Enum)
 					return GetImageIndex(symbol, 21);
 
 				if (field.IsConst)
@@ -79,7 +79,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
 			{
 				// The enum check precedes the constant check for the same reason as in
 				// GetImageIndex.
-				if (field.Type.TypeKind == TypeKind.Enum)
+				if (field.ContainingType.TypeKind == TypeKind.Enum)
 					return 1;
 
 				if (field.IsConst)

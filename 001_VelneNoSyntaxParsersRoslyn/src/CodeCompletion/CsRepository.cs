@@ -113,10 +113,11 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
             }
             result = false;
             SyntaxToken st = trivia.Token;
-            // Walks only the leading trivia before the found trivia: a line comment turns the flag
-            // on and a later end-of-line turns it off, so only a comment on the current line
-            // counts. For "// a\r\n  x" at x the result is false.
-            foreach (var item in st.LeadingTrivia.Where(t => t.SpanStart < trivia.SpanStart))
+            // Walks the token's leading and trailing trivia before the found trivia: a line comment
+            // turns the flag on and a later end-of-line turns it off, so only a comment on the
+            // current line counts. For "// a\r\n  x" at x the result is false; at the end of
+            // "x; // a" it is true.
+            foreach (var item in st.LeadingTrivia.Concat(st.TrailingTrivia).Where(t => t.SpanStart < trivia.SpanStart))
             {
                 switch (item.Kind())
                 {
@@ -333,8 +334,8 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
                 return null;
 
             // position - 1 is used so the token just typed is found rather than the one after the
-            // caret.
-            SyntaxToken token = compilationUnit.GetRoot().FindToken(position - 1);
+            // caret; at the start of the document the first token is used.
+            SyntaxToken token = compilationUnit.GetRoot().FindToken(Math.Max(position - 1, 0));
             
             if (IsCommentArea(compilationUnit, position))
             {
@@ -1114,7 +1115,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
         /// <summary>
         /// When the base finds nothing and the node is an argument, falls back to the first
         /// declaring reference of the first child that binds. That node is looked up in the
-        /// argument's own tree.
+        /// reference's own tree, which may be another document's.
         /// </summary>
         public override SyntaxNode FindDeclaration(SyntaxNode node, SemanticModel model)
         {
@@ -1134,7 +1135,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
                                             if (symbolInfo.Symbol.DeclaringSyntaxReferences.Length > 0)
                                             {
                                                 var nodeReference = symbolInfo.Symbol.DeclaringSyntaxReferences[0];
-                                                var newNode = nodeSource.FindNode(nodeReference.Span);
+                                                var newNode = nodeReference.SyntaxTree.GetRoot().FindNode(nodeReference.Span);
                                                 return newNode;
                                             }
                                     }

@@ -843,7 +843,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
 
         public IEnumerable<Microsoft.CodeAnalysis.Diagnostic> GetDiagnostics()
         {
-            return Model != null ? Model.GetDiagnostics() : default(ImmutableArray<Microsoft.CodeAnalysis.Diagnostic>);
+            return Model != null ? Model.GetDiagnostics() : ImmutableArray<Microsoft.CodeAnalysis.Diagnostic>.Empty;
         }
 
         #endregion

@@ -22,7 +22,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
 			{
 				// Constants and enum members show no qualifier, while ordinary fields show
 				// "Field".
-				if (fld.IsConst || fld.Type.TypeKind == TypeKind.Enum)
+				if (fld.IsConst || fld.ContainingType.TypeKind == TypeKind.Enum)
 					Qualifier = string.Empty;
 
 				DataType = fld.Type.ToString();
@@ -36,7 +36,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
 			{
 				// Enum is tested before const because enum members are also constant.
 				// GetMemberType uses the same order, so keep both in step.
-				if (fld.Type.TypeKind == TypeKind.Enum)
+				if (fld.ContainingType.TypeKind == TypeKind.Enum)
 					return GetImageIndex(symbol, 21);
 
 				if (fld.IsConst)
@@ -51,7 +51,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
 			var fld = symbol as IFieldSymbol;
 			if (fld != null)
 			{
-				if (fld.Type.TypeKind == TypeKind.Enum)
+				if (fld.ContainingType.TypeKind == TypeKind.Enum)
 					return (int)ListMemberType.Enum;
 
 				if (fld.IsConst)

@@ -37,7 +37,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
         {
             return string.Format(
                 "Symbols count: {0}. Selected symbol: {1}. Selected argument: {2}.",
-                Symbols.Length,
+                Symbols.IsDefault ? 0 : Symbols.Length,
                 SelectedSymbolIndex,
                 SelectedArgumentIndex);
         }

@@ -81,8 +81,8 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
                     case SyntaxKind.ModuleKeyword: Flags |= KeywordTypes.Type | KeywordTypes.Method | KeywordTypes.Argument; return;
                     case SyntaxKind.MustOverrideKeyword: return;
                     case SyntaxKind.MyClassKeyword: Flags |= KeywordTypes.Type | KeywordTypes.Namespace; return;
-                    case SyntaxKind.NamespaceKeyword: Flags |= KeywordTypes.Type | KeywordTypes.Method; return;
-                    case SyntaxKind.NextKeyword: Flags |= KeywordTypes.Type | KeywordTypes.Namespace | KeywordTypes.GlobalNamespace; return;
+                    case SyntaxKind.NamespaceKeyword: Flags |= KeywordTypes.Namespace | KeywordTypes.GlobalNamespace; return;
+                    case SyntaxKind.NextKeyword: Flags |= KeywordTypes.Method; return;
                     case SyntaxKind.NothingKeyword: Flags |= KeywordTypes.Type | KeywordTypes.Method; return;
                     case SyntaxKind.NotOverridableKeyword: Flags |= KeywordTypes.Type | KeywordTypes.Method; return;
                     case SyntaxKind.OperatorKeyword: Flags |= KeywordTypes.Type | KeywordTypes.Namespace; return;
@@ -94,7 +94,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
                     case SyntaxKind.PublicKeyword: Flags |= KeywordTypes.Namespace | KeywordTypes.Type; return;
                     case SyntaxKind.RaiseEventKeyword: Flags |= KeywordTypes.Type | KeywordTypes.Namespace | KeywordTypes.AccessorDeclarationKeyword; return;
                     case SyntaxKind.ReadOnlyKeyword: return;
-                    case SyntaxKind.ReDimKeyword: Flags |= KeywordTypes.Type | KeywordTypes.Namespace | KeywordTypes.AccessorDeclarationKeyword; return;
+                    case SyntaxKind.ReDimKeyword: Flags |= KeywordTypes.Method; return;
                     case SyntaxKind.REMKeyword: Flags |= KeywordTypes.Type | KeywordTypes.Namespace | KeywordTypes.AccessorDeclarationKeyword; return;
                     case SyntaxKind.SByteKeyword: Flags |= KeywordTypes.Type | KeywordTypes.Namespace; return;
                     case SyntaxKind.ShortKeyword: Flags |= KeywordTypes.Method; return;

@@ -41,7 +41,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
         {
             var displayString = string.IsNullOrEmpty(symbol.OriginalDefinition.ToDisplayString()) == true ? string.Empty : symbol.OriginalDefinition.ToDisplayString();
             // Symbols from another assembly or module keep their full display name; local ones
-            // have the current namespace and then the type name cut out, for example N.T.M becomes
+            // lose the leading current namespace and then type name, for example N.T.M becomes
             // M.
             if ((symbol.ContainingAssembly != null && symbol.ContainingAssembly.Name != Info.AssemblyName) || 
                 (symbol.ContainingAssembly != null && symbol.ContainingModule.Name != Info.ModuleName))
@@ -50,11 +50,11 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
             }
             else
             {
-                if (!string.IsNullOrEmpty(Info.NamespaceName) && displayString.Contains(Info.NamespaceName))
+                if (!string.IsNullOrEmpty(Info.NamespaceName) && displayString.StartsWith(Info.NamespaceName + ".", StringComparison.Ordinal))
                 {
-                    displayString = displayString.Replace(Info.NamespaceName, "").Trim('.');
-                    if (!string.IsNullOrEmpty(Info.TypeName) && displayString.Contains(Info.TypeName))
-                        displayString = displayString.Replace(Info.TypeName, "").Trim('.');
+                    displayString = displayString.Substring(Info.NamespaceName.Length + 1);
+                    if (!string.IsNullOrEmpty(Info.TypeName) && displayString.StartsWith(Info.TypeName + ".", StringComparison.Ordinal))
+                        displayString = displayString.Substring(Info.TypeName.Length + 1);
                 }
 
                 DisplayText = displayString;
@@ -257,7 +257,8 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
         #region Public interface
         /// <summary>
         /// Builds a Visual Basic override stub: overridable-type modifiers are removed, Overrides
-        /// is added, and the body calls MyBase, with the caret marker placed before that call.
+        /// is added, and the body calls MyBase (a Function returns its result), with the caret
+        /// marker placed before that call.
         /// </summary>
         public override string GetTemplate(bool compact)
 		{
@@ -291,7 +292,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
 				{
 					case ListMemberTypes.Function:
 						t = t + "\r\n" + '\t' + SyntaxConsts.DefaultCaretSymbol;
-						t = t + "MyBase" + '.' + Name + GetParamText(false, true);
+						t = t + (s == "Function" ? "Return" + ' ' : string.Empty) + "MyBase" + '.' + Name + GetParamText(false, true);
 						t = t + "\r\nEnd" + ' ' + s;
 						break;
 					case ListMemberTypes.Property:

@@ -14,10 +14,10 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
             if (symbol is ILocalSymbol)
             {
                 var ls = (ILocalSymbol)symbol;
-                // Only the part after the last dot is kept, so "System.Text.StringBuilder" becomes
-                // "StringBuilder". For non-local symbols, DataType stays as base.Fill set it.
-                string[] toSplit = ls.Type.ToString().Split('.');
-                DataType = toSplit[toSplit.Length - 1];
+                // The type is shown without its namespaces, also inside type arguments, so
+                // "System.Text.StringBuilder" becomes "StringBuilder" and a list of them
+                // "List(Of StringBuilder)". For non-local symbols, DataType stays as base.Fill set it.
+                DataType = ls.Type.ToDisplayString(SymbolDisplayFormat.MinimallyQualifiedFormat);
             }
         }
         protected override int GetImageIndex(ISymbol symbol)

@@ -109,17 +109,17 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
                 return true;
             bool res = false;
             SyntaxToken tokens = trivia.Token;
-            // Only the leading trivia before the found trivia are scanned, in order. An end of
-            // line resets the state and a comment marker sets it, so the last of these before the
-            // position decides the result.
-            foreach (var comment in tokens.LeadingTrivia.Where(ct => ct.SpanStart < trivia.SpanStart))
+            // The token's leading and trailing trivia before the found trivia are scanned, in
+            // order. An end of line resets the state and a comment marker sets it, so the last of
+            // these before the position decides the result.
+            foreach (var comment in tokens.LeadingTrivia.Concat(tokens.TrailingTrivia).Where(ct => ct.SpanStart < trivia.SpanStart))
             {
                 switch (comment.Kind())
                 {
                     case SyntaxKind.EndOfLineTrivia:
                         res = false;
                         break;
-                    case (SyntaxKind)697:
+                    case SyntaxKind.CommentTrivia:
                     case SyntaxKind.DocumentationCommentExteriorTrivia:
                         res = true;
                         break;
@@ -732,8 +732,8 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
 
             // The token just before the caret is used, so completion works on the word being
             // typed. For example, with the caret after "Con", the token "Con" is returned, not
-            // whatever follows it.
-            SyntaxToken token = tree.GetRoot().FindToken(position - 1);
+            // whatever follows it. At the start of the document the first token is used.
+            SyntaxToken token = tree.GetRoot().FindToken(Math.Max(position - 1, 0));
 
             SyntaxNode node = token.Parent;
             // Completion is suppressed inside comments.
