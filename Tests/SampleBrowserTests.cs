@@ -128,6 +128,23 @@ namespace VelneNo.Tests
 		{
 			// Mono reads MONO_REGISTRY_PATH at its first registry access.
 			Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", temp);
+			// Before the IDE is registered, a click tells that it is not installed.
+			string shown = null;
+			var timer = new Timer { Interval = 100 };
+			timer.Tick += delegate
+			{
+				Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != form && f.Modal);
+				if (box != null)
+				{
+					shown = box.Text;
+					box.Close();
+				}
+			};
+			timer.Start();
+			Get<Button>("cs2012Button").PerformClick();
+			timer.Dispose();
+			Assert.Equal(form.Text, shown);
+			Assert.False(File.Exists(Path.Combine(temp, "devenv-stub.log")));
 			Process.Start(new ProcessStartInfo("sh", Path.Combine(Root, "stubs", "register-devenv.sh")) { UseShellExecute = false }).WaitForExit();
 			string[] buttons = { "cs2012Button", "vb2012Button", "cs2010Button", "vb2010Button", "cs2008Button", "vb2008Button", "cs2005Button", "vb2005Button" };
 			foreach (string name in buttons)

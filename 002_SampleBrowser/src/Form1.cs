@@ -272,8 +272,10 @@ namespace SampleBrowser
                     // view, so this key reaches the same place there.
                     executableDir = (string)Registry.GetValue(string.Format(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\VisualStudio\{0}\", verString), "InstallDir", null);
                 }
-                // If the key or InstallDir value is absent, GetValue returns null and Path.Combine
-                // throws. Nothing is cached then, so the next call looks it up again.
+                // If the key or InstallDir value is absent, GetValue returns null and so does this.
+                // Nothing is cached then, so the next call looks it up again.
+                if (executableDir == null)
+                    return null;
                 result = System.IO.Path.Combine(executableDir, @"devenv.exe");
                 // Only successful lookups are cached, one per version for the life of the form.
                 _devEnvPathCache.Add(version, result);
@@ -577,8 +579,14 @@ namespace SampleBrowser
         private void OpenProjectInVS(VisualStudioVersion version, string projectPath)
         {
             // The project path is quoted so a path with spaces reaches devenv as one argument. Its
-            // existence is not checked again here.
-            ProcessStartInfo info = new ProcessStartInfo(GetDevEnvPath(version), "\"" + projectPath + "\"");
+            // existence is not checked again here; an IDE version that is not installed is named.
+            string devEnvPath = GetDevEnvPath(version);
+            if (devEnvPath == null)
+            {
+                MessageBox.Show(this, version + " is not installed.", Text);
+                return;
+            }
+            ProcessStartInfo info = new ProcessStartInfo(devEnvPath, "\"" + projectPath + "\"");
             Process.Start(info);
         }
 
