@@ -740,7 +740,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn
 					{
 						// Joining lines: line y takes the tokens of line y - deltaY that start at
 						// or after x, and later lines shift up by -deltaY.
-						for (int i = y; i < Count + deltaY - 1; i++)
+						for (int i = y; i < Count + deltaY; i++)
 						{
 							if (i == y)
 								this[i] = CopyPrevTokens(this[i], i - deltaY, x);
@@ -748,9 +748,9 @@ namespace VelneNo.Syntax.Parsers.Roslyn
 								this[i] = this[i - deltaY];
 						}
 
-						// Trims -deltaY + 1 entries from the end, stopping early if the list
+						// Trims -deltaY entries from the end, stopping early if the list
 						// empties.
-						for (int i = 0; i <= -deltaY; i++)
+						for (int i = 0; i < -deltaY; i++)
 						{
 							if (Count == 0)
 								break;
@@ -1051,8 +1051,9 @@ namespace VelneNo.Syntax.Parsers.Roslyn
 						LineToken tk = st;
 
 						// Style is stored as Style + 1 so that 0 keeps meaning unstyled; runs past
-						// the line length are cut at the buffer end.
-						for (i = tk.Start; i < Math.Min(len, tk.Start + tk.Length); i++)
+						// the line length are cut at the buffer end. The end is summed as long,
+						// so a shifted token running to the end of the line cannot overflow.
+						for (i = tk.Start; i < Math.Min(len, (long)tk.Start + tk.Length); i++)
 							colorData[i].Data = (byte)(tk.Style + 1);
 					}
 				}
@@ -1069,7 +1070,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn
 						{
 							LineToken tk = st;
 
-							for (i = tk.Start; i < Math.Min(len, tk.Start + tk.Length); i++)
+							for (i = tk.Start; i < Math.Min(len, (long)tk.Start + tk.Length); i++)
 								colorData[i].Data = (byte)(tk.Style + 1);
 						}
 					}

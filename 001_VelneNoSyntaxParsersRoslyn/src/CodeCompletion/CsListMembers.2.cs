@@ -87,8 +87,8 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
         }
 
         /// <summary>
-        /// Two lists count as equal when their hash codes match, so equality rests only on the last
-        /// entry's parameter text.
+        /// Two lists count as equal when every entry's qualifier, name and parameter text match,
+        /// as ToString lists them.
         /// </summary>
         public override bool Equals(object obj)
         {
@@ -97,7 +97,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
             if (item == null)
                 return false;
             else
-                return GetHashCode() == item.GetHashCode();
+                return ToString() == item.ToString();
         }
 
         public override string ToString()

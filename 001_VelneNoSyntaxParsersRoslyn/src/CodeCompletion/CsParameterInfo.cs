@@ -79,8 +79,8 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
         }
 
         /// <summary>
-        /// Equality compares hash codes only, so it rests on the last entry's name and parameter
-        /// text.
+        /// Equality compares every entry's qualifier, name and parameter text, as ToString lists
+        /// them.
         /// </summary>
         public override bool Equals(object obj)
         {
@@ -89,7 +89,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
             if (item == null)
                 return false;
             else
-                return GetHashCode() == item.GetHashCode();
+                return ToString() == item.ToString();
         }
 
         public override string ToString()

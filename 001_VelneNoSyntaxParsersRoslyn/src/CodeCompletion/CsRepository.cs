@@ -98,14 +98,15 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
         }
         
         /// <summary>
-        /// True when the position sits inside a block or doc comment trivia, or after a single-line
-        /// comment on the same line.
+        /// True when the position sits inside a comment or doc comment trivia, or after a
+        /// single-line comment on the same line.
         /// </summary>
         private bool IsCommentArea(SyntaxTree tree, int position)
         {
             bool result;
             SyntaxTrivia trivia = tree.GetRoot().FindTrivia(position);
             if (trivia.Kind() == SyntaxKind.MultiLineCommentTrivia ||
+                trivia.Kind() == SyntaxKind.SingleLineCommentTrivia ||
                 trivia.Kind() == SyntaxKind.MultiLineDocumentationCommentTrivia ||
                 trivia.Kind() == SyntaxKind.SingleLineDocumentationCommentTrivia)
             {

@@ -7,6 +7,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
     using System.Globalization;
     using System.IO;
     using System.Reflection;
+    using System.Text.RegularExpressions;
     using System.Threading;
     using System.Xml;
     using Microsoft.CodeAnalysis;
@@ -209,7 +210,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
                             // On a 64-bit runtime the matching 32-bit framework folder is searched
                             // as well.
                             if (path.IndexOf("framework64\\", StringComparison.OrdinalIgnoreCase) >= 0)
-                                AddSystemPath(path.Replace("framework64\\", "framework\\"), locale);
+                                AddSystemPath(Regex.Replace(path, @"(framework)64\\", @"$1\", RegexOptions.IgnoreCase), locale);
                         }
 
                         var programFiles = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);

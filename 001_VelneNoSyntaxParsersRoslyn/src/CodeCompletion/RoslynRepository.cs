@@ -60,13 +60,19 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
                 attributes.SetRemapTable(maps, ColorAdjustType.Bitmap);
                 for (int i = 0; i < internalImages.Images.Count; i++)
                 {
-                    Bitmap b = new Bitmap(internalImages.Images[i]);
-                    Graphics g = Graphics.FromImage((Image)b);
-                    // Each bitmap is drawn onto itself with the remap table, which replaces the
-                    // colors in place.
-                    g.DrawImage((Image)b, new Rectangle(0, 0, b.Width, b.Height), 0, 0, b.Width, b.Height, GraphicsUnit.Pixel, attributes);
-                    internalImages.Images[i] = (Image)b;
+                    // Images[i] hands out a copy and setting it copies b into the list, so both
+                    // bitmaps are disposed here.
+                    using (Image image = internalImages.Images[i])
+                    using (Bitmap b = new Bitmap(image))
+                    using (Graphics g = Graphics.FromImage((Image)b))
+                    {
+                        // Each bitmap is drawn onto itself with the remap table, which replaces the
+                        // colors in place.
+                        g.DrawImage((Image)b, new Rectangle(0, 0, b.Width, b.Height), 0, 0, b.Width, b.Height, GraphicsUnit.Pixel, attributes);
+                        internalImages.Images[i] = (Image)b;
+                    }
                 }
+                attributes.Dispose();
             }
             catch
             {

@@ -56,13 +56,13 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
             }
             else
             {
-                // OrderBy puts false before true, so other projects are searched before the
-                // current one.
-                foreach (var p in project.Solution.Projects.OrderBy(x => x == Project))
+                // OrderBy puts false before true, so the current project is searched before the
+                // others.
+                foreach (var p in project.Solution.Projects.OrderBy(x => x != Project))
                 {
-                    // SingleOrDefault throws if one project holds two documents with the same base
-                    // name.
-                    document = p.Documents.SingleOrDefault(d => d.Name == fileName ||
+                    // The first match is taken when one project holds two documents with the same
+                    // base name.
+                    document = p.Documents.FirstOrDefault(d => d.Name == fileName ||
                                   Path.GetFileNameWithoutExtension(d.Name) ==
                                   Path.GetFileNameWithoutExtension(fileName));
 

@@ -267,8 +267,8 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
 			{
 				qualifier = RemoveStrings(Qualifier, new string[5] { "Property", "virtual", "abstract", "mustinherit", "overridable" }, true).Trim();
 				string overrides = "overrides";
-				// The case-sensitive search matches only lower-case "overrides".
-				if (qualifier.IndexOf(overrides) < 0) qualifier = JoinWithSpace(qualifier, overrides);
+				// VB keywords are case-insensitive, so "Overrides" is found as well.
+				if (qualifier.IndexOf(overrides, StringComparison.OrdinalIgnoreCase) < 0) qualifier = JoinWithSpace(qualifier, overrides);
 			}
 			string s = string.Empty;
 			if (!compact)

@@ -72,8 +72,8 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
 			if (item == null)
 				return false;
 
-			// Two lists are equal when their hash codes match.
-			return GetHashCode() == item.GetHashCode();
+			// Two lists are equal when every entry's qualifier, name and parameter text match.
+			return ToString() == item.ToString();
 		}
 
 		public override string ToString()

@@ -161,8 +161,9 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
             }
             // The "<>" suffix keeps a generic entry apart from a non-generic one of the same name,
             // because FillSymbols keys its entries by this string. With HTML formatting the
-            // brackets are escaped so they render as text.
-            if (index != parts.Length - 1 && parts[index + 1].ToString() == "<")
+            // brackets are escaped so they render as text. VB shows type parameters as "(Of T)".
+            if (index != parts.Length - 1 && (parts[index + 1].ToString() == "<" ||
+                index + 2 < parts.Length && parts[index + 1].ToString() == "(" && parts[index + 2].ToString() == "Of"))
                 if (useFormatting)
                     return symbol.Name + "&lt;&gt;";
                 else
@@ -1101,9 +1102,12 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
                     nameToken = ifBlock.IfStatement.Span;
                     res = checkStatements;
                     break;
-                case SyntaxKind.DoWhileStatement:
-                case SyntaxKind.DoUntilStatement:
-                    DoStatementSyntax doStatement = (DoStatementSyntax)node;
+                case SyntaxKind.SimpleDoLoopBlock:
+                case SyntaxKind.DoWhileLoopBlock:
+                case SyntaxKind.DoUntilLoopBlock:
+                case SyntaxKind.DoLoopWhileBlock:
+                case SyntaxKind.DoLoopUntilBlock:
+                    DoStatementSyntax doStatement = ((DoLoopBlockSyntax)node).DoStatement;
                     nameToken = doStatement.DoKeyword.Span;
                     res = checkStatements;
                     break;
