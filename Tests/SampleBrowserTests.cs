@@ -12,12 +12,12 @@ using Xunit;
 
 namespace VelneNo.Tests
 {
-	// The SampleBrowser form as Program shows it, reading the repository's 002 data; the outside
+	// The SampleBrowser form as Program shows it, reading the repository's SampleBrowser data; the outside
 	// programs are the stand-ins in stubs/, whose logs go to a private temp folder.
 	public class SampleBrowserTests : IDisposable
 	{
 		static readonly string Root = FindRoot(AppDomain.CurrentDomain.BaseDirectory);
-		static readonly string Data = Path.Combine(Root, "002_SampleBrowser");
+		static readonly string Data = Path.Combine(Root, "SampleBrowser");
 		readonly string temp = Path.Combine(Path.GetTempPath(), "sbtest-" + Guid.NewGuid().ToString("N"));
 		// Form1 asks for <ProductName>.cfg: under the test host ProductName is empty, so the test
 		// gives it a copy of SampleBrowser.cfg beside the original, where the index paths resolve.
@@ -29,7 +29,7 @@ namespace VelneNo.Tests
 
 		static string FindRoot(string dir)
 		{
-			while (!Directory.Exists(Path.Combine(dir, "002_SampleBrowser")))
+			while (!Directory.Exists(Path.Combine(dir, "SampleBrowser")))
 				dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
 			return dir;
 		}
