@@ -93,7 +93,7 @@ namespace VelneNo.Tests
 			TreeNode page = tree.Nodes[0], sample = page.Nodes[0];
 			tree.SelectedNode = page;
 			tree.SelectedNode = sample;
-			XElement item = XDocument.Load(Path.Combine(Root, "003_MultiDocs", "samplebrowser_item.xml")).Root;
+			XElement item = XDocument.Load(Path.Combine(Root, "MultiDocs", "samplebrowser_item.xml")).Root;
 			SyntaxEdit note = Get<SyntaxEdit>("seNote");
 			Assert.Equal(item.Element("description").Value, Get<Label>("laDescription").Text);
 			Assert.Equal("Note:" + item.Element("note").Value, note.Text);
@@ -172,7 +172,7 @@ namespace VelneNo.Tests
 		[Fact]
 		public void PreviewControlEnablesLinksWhoseTargetExistsOrIsAnExe()
 		{
-			string project = Path.Combine(Root, "003_MultiDocs", "MultiDocs2012.csproj");
+			string project = Path.Combine(Root, "MultiDocs", "MultiDocs2012.csproj");
 			var control = new SamplePreviewControl("Caption", "Description", "Demo.exe", new ArrayList { project, "Missing.vbproj" }, project);
 			form.Controls.Add(control);
 			control.BringToFront();
