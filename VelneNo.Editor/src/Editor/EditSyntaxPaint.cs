@@ -108,22 +108,21 @@ namespace VelneNo.Editor
 
 		internal void Paint(Graphics g)
 		{
-			var edit = Owner;
-			using (var painter = new Painter(g, edit.Font, SyntaxEdit.Format))
+			using (var painter = new Painter(g, Owner.Font, SyntaxEdit.Format))
 				Paint(g, painter);
 		}
 
 		private void Paint(Graphics g, Painter painter)
 		{
 			var edit = Owner;
-			Rectangle text = edit.TextRect;
+			Rectangle textRect = edit.TextRect;
 			painter.BackColor = edit.BackColor;
 			painter.FillRectangle(0, 0, edit.ClientSize.Width, edit.ClientSize.Height);
 			int rows = Math.Min(edit.VisibleRows + 1, edit.Rows.Count - edit.TopRow);
 			if (edit.Gutter.Visible)
-				PaintGutter(painter, new Rectangle(text.X, text.Y, edit.Gutter.Width, text.Height), rows);
+				PaintGutter(painter, new Rectangle(textRect.X, textRect.Y, edit.Gutter.Width, textRect.Height), rows);
 
-			g.SetClip(new Rectangle(edit.TextLeft, text.Y, text.Right - edit.TextLeft, text.Height));
+			g.SetClip(new Rectangle(edit.TextLeft, textRect.Y, textRect.Right - edit.TextLeft, textRect.Height));
 			var lines = edit.Source.Lines;
 			var lexer = edit.Source.Lexer;
 			var colorData = new Dictionary<int, StringItemInfo[]>();
@@ -141,7 +140,7 @@ namespace VelneNo.Editor
 						lexer.ParseText(0, row.Line, s, ref data);
 					colorData[row.Line] = data;
 				}
-				int y = text.Y + i * edit.LineHeight;
+				int y = textRect.Y + i * edit.LineHeight;
 				if (selection && row.Line >= selStart.Y && row.Line <= selEnd.Y)
 				{
 					// A selection that runs on past the line also covers one cell for the break.
