@@ -781,7 +781,7 @@ namespace VelneNo.Editor
 		protected override void OnMouseWheel(MouseEventArgs e)
 		{
 			base.OnMouseWheel(e);
-			SetTopRow(topRow - e.Delta / 120 * 3);
+			SetTopRow(topRow - e.Delta / SystemInformation.MouseWheelScrollDelta * 3);
 		}
 
 		#endregion
