@@ -227,7 +227,7 @@ namespace SampleBrowser
                 }
             }
         }
-        private bool Is64BitOperatingSystem()
+        private bool Is64BitProcess()
         {
             // IntPtr.Size is 8 only in a 64-bit process, so this reflects the process bitness, not
             // the OS.
@@ -262,7 +262,7 @@ namespace SampleBrowser
                         throw new ArgumentOutOfRangeException("version");
                 }
                 string executableDir;
-                if (Is64BitOperatingSystem())
+                if (Is64BitProcess())
                 {
                     executableDir = (string)Registry.GetValue(string.Format(@"HKEY_LOCAL_MACHINE\SOFTWARE\Wow6432Node\Microsoft\VisualStudio\{0}\", verString), "InstallDir", null);
                 }

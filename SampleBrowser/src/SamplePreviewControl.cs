@@ -121,10 +121,10 @@ namespace SampleBrowser
 			llRun.Tag = buildFile;
 			llVisualStudio2003.Text = SampleConsts.defaultVisualStudioText;
 			llVisualStudio2005.Text = SampleConsts.defaultVisualStudioText;
-			int fileCount = 0;
+			int index = 0;
 			// The Run link is enabled only when runText names an existing file or ends in ".exe";
 			// the file named in Tag is not checked.
-			SetupLinks(llRun, runText, llRun.Text, ref fileCount);
+			SetupLinks(llRun, runText, llRun.Text, ref index);
 			SetupLinks(llVisualStudio2003, links);
 			SetupLinks(llVisualStudio2005, links);
 		}
@@ -139,10 +139,10 @@ namespace SampleBrowser
 			string[] labelSplit = labelText.Split('|');
 			// Character offset of the current segment within the label text, moved forward past
 			// each segment and its '|'.
-			int fileCount = 0;
+			int index = 0;
 			for (int i=0; i<links.Count; i++)
 				if (i < labelSplit.Length)
-					SetupLinks(label, (string)links[i], labelSplit[i], ref fileCount);
+					SetupLinks(label, (string)links[i], labelSplit[i], ref index);
 		}
 
 		void SetupLinks(LinkLabel label, string link, string labelText, ref int index)
