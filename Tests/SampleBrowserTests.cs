@@ -64,7 +64,8 @@ namespace VelneNo.Tests
 		string[] Log(string name)
 		{
 			string file = Path.Combine(temp, name);
-			for (int i = 0; i < 100 && !File.Exists(file); i++)
+			// The stand-in may have created the file before its line is written.
+			for (int i = 0; i < 100 && !(File.Exists(file) && File.ReadAllText(file).EndsWith("\n")); i++)
 				System.Threading.Thread.Sleep(100);
 			return File.ReadAllLines(file);
 		}
