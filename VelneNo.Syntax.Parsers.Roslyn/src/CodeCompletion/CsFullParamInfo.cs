@@ -222,7 +222,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
                         retVal.Add(new ArgumentListInfo()
                         {
                             IsSelected = isSelected,
-                            Type = ((SyntaxKind)ved.Expression.Kind()).ToString()
+                            Type = ved.Expression.Kind().ToString()
                         });
                         isSelected = false;
                     }
@@ -234,7 +234,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
                             retVal.Add(new ArgumentListInfo()
                             {
                                 IsSelected = isSelected,
-                                Type = ((SyntaxKind)ved2.Kind()).ToString()
+                                Type = ved2.Kind().ToString()
                             });
                             isSelected = false;
                         }
@@ -246,7 +246,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
                                 retVal.Add(new ArgumentListInfo()
                                 {
                                     IsSelected = isSelected,
-                                    Type = ((SyntaxKind)ved3.Kind()).ToString()
+                                    Type = ved3.Kind().ToString()
                                 });
                                 isSelected = false;
                             }

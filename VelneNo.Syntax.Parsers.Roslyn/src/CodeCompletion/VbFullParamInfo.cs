@@ -227,7 +227,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
                         retVal.Add(new ArgumentListInfo()
                         {
                             IsSelected = isSelected,
-                            Type = ((SyntaxKind)ved.Expression.Kind()).ToString()
+                            Type = ved.Expression.Kind().ToString()
                         });
                         // The flag resets only once an argument node consumes it.
                         isSelected = false;
@@ -240,7 +240,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
                             retVal.Add(new ArgumentListInfo()
                             {
                                 IsSelected = isSelected,
-                                Type = ((SyntaxKind)ved2.Kind()).ToString()
+                                Type = ved2.Kind().ToString()
                             });
                             isSelected = false;
                         }
