@@ -216,37 +216,37 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
                 {
                     // Ordinary, attribute and anonymous-object member entries each count as one
                     // argument.
-                    var ved = child.AsNode() as ArgumentSyntax;
-                    if (ved != null)
+                    var argument = child.AsNode() as ArgumentSyntax;
+                    if (argument != null)
                     {
                         retVal.Add(new ArgumentListInfo()
                         {
                             IsSelected = isSelected,
-                            Type = ved.Expression.Kind().ToString()
+                            Type = argument.Expression.Kind().ToString()
                         });
                         isSelected = false;
                     }
                     else
                     {
-                        var ved2 = child.AsNode() as AttributeArgumentSyntax;
-                        if (ved2 != null)
+                        var attributeArgument = child.AsNode() as AttributeArgumentSyntax;
+                        if (attributeArgument != null)
                         {
                             retVal.Add(new ArgumentListInfo()
                             {
                                 IsSelected = isSelected,
-                                Type = ved2.Kind().ToString()
+                                Type = attributeArgument.Kind().ToString()
                             });
                             isSelected = false;
                         }
                         else
                         {
-                            var ved3 = child.AsNode() as AnonymousObjectMemberDeclaratorSyntax;
-                            if (ved3 != null)
+                            var anonymousMember = child.AsNode() as AnonymousObjectMemberDeclaratorSyntax;
+                            if (anonymousMember != null)
                             {
                                 retVal.Add(new ArgumentListInfo()
                                 {
                                     IsSelected = isSelected,
-                                    Type = ved3.Kind().ToString()
+                                    Type = anonymousMember.Kind().ToString()
                                 });
                                 isSelected = false;
                             }

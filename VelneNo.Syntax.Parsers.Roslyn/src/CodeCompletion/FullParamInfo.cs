@@ -103,9 +103,9 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
             // nested calls the innermost call that encloses the node is taken.
             for (; expression != null; expression = expression.Parent)
             {
-                var argsy = expression as ArgumentListSyntax;
-                if (argsy != null)
-                    arg = argsy;
+                var argNode = expression as ArgumentListSyntax;
+                if (argNode != null)
+                    arg = argNode;
 
                 var inv = expression as InvocationExpressionSyntax;
                 // 判断最后一个名字后面的左括号，(|

@@ -221,26 +221,26 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
 
                 if (child.IsNode)
                 {
-                    var ved = child.AsNode() as SimpleArgumentSyntax;
-                    if (ved != null)
+                    var simpleArgument = child.AsNode() as SimpleArgumentSyntax;
+                    if (simpleArgument != null)
                     {
                         retVal.Add(new ArgumentListInfo()
                         {
                             IsSelected = isSelected,
-                            Type = ved.Expression.Kind().ToString()
+                            Type = simpleArgument.Expression.Kind().ToString()
                         });
                         // The flag resets only once an argument node consumes it.
                         isSelected = false;
                     }
                     else
                     {
-                        var ved2 = child.AsNode() as ArgumentSyntax;
-                        if (ved2 != null)
+                        var argument = child.AsNode() as ArgumentSyntax;
+                        if (argument != null)
                         {
                             retVal.Add(new ArgumentListInfo()
                             {
                                 IsSelected = isSelected,
-                                Type = ved2.Kind().ToString()
+                                Type = argument.Kind().ToString()
                             });
                             isSelected = false;
                         }
