@@ -17,7 +17,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
             if (symbol is IMethodSymbol)
             {
                 var ms = (IMethodSymbol)symbol;
-                MemberType = 10;
+                MemberType = VelneNo.Syntax.CodeCompletion.ListMemberTypes.Function;
                 DataType = ms.ReturnType.ToString();
                 FillParameters(ms.Parameters);
                 if (ms.IsGenericMethod)
@@ -43,7 +43,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
         }
         protected override int GetMemberType(ISymbol symbol)
         {
-            return 10;
+            return VelneNo.Syntax.CodeCompletion.ListMemberTypes.Function;
         }
     }
 }

@@ -21,7 +21,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
 			{
 				// The kind name keeps its casing here, so it shows as "Property".
 				Qualifier = symbol.Kind.ToString();
-				MemberType = 11;
+				MemberType = ListMemberTypes.Property;
 				// Keeps the full type name, unlike parameter entries.
 				DataType = member.Type.ToString();
 
@@ -41,7 +41,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
 
 		protected override int GetMemberType(ISymbol symbol)
 		{
-			return 11;
+			return ListMemberTypes.Property;
 		}
 	}
 }
