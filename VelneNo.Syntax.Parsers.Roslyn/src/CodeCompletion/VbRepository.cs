@@ -345,9 +345,8 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
             switch (node.Kind())
             {
                 case SyntaxKind.ClassBlock:
-                    foreach (SyntaxNode child in node.ChildNodes())
+                    foreach (SyntaxNode nested in node.ChildNodes())
                     {
-                        SyntaxNode nested = child;
                         if (nested.Kind() == SyntaxKind.ClassStatement)
                         {
                             res = FindNameToken(nested, ref token);
@@ -356,9 +355,8 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
                     }
                     break;
                 case SyntaxKind.StructureBlock:
-                    foreach (SyntaxNode child in node.ChildNodes())
+                    foreach (SyntaxNode nested in node.ChildNodes())
                     {
-                        SyntaxNode nested = child;
                         if (nested.Kind() == SyntaxKind.StructureStatement)
                         {
                             res = FindNameToken(nested, ref token);
@@ -367,9 +365,8 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
                     }
                     break;
                 case SyntaxKind.InterfaceBlock:
-                    foreach (SyntaxNode child in node.ChildNodes())
+                    foreach (SyntaxNode nested in node.ChildNodes())
                     {
-                        SyntaxNode nested = child;
                         if (nested.Kind() == SyntaxKind.InterfaceStatement)
                         {
                             res = FindNameToken(nested, ref token);
@@ -378,9 +375,8 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
                     }
                     break;
                 case SyntaxKind.EnumBlock:
-                    foreach (SyntaxNode child in node.ChildNodes())
+                    foreach (SyntaxNode nested in node.ChildNodes())
                     {
-                        SyntaxNode nested = child;
                         if (nested.Kind() == SyntaxKind.EnumStatement)
                         {
                             res = FindNameToken(nested, ref token);
@@ -389,9 +385,8 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
                     }
                     break;
                 case SyntaxKind.PropertyBlock:
-                    foreach (SyntaxNode child in node.ChildNodes())
+                    foreach (SyntaxNode nested in node.ChildNodes())
                     {
-                        SyntaxNode nested = child;
                         if (nested.Kind() == SyntaxKind.PropertyStatement)
                         {
                             res = FindNameToken(nested, ref token);
@@ -401,9 +396,8 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
                     break;
                 case SyntaxKind.VariableDeclarator:
                 case SyntaxKind.Parameter:
-                    foreach (SyntaxNode child in node.ChildNodes())
+                    foreach (SyntaxNode nested in node.ChildNodes())
                     {
-                        SyntaxNode nested = child;
                         if (nested.Kind() == SyntaxKind.ModifiedIdentifier)
                         {
                             res = FindNameToken(nested, ref token);
@@ -417,9 +411,8 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
                     // There is no break after a match, so if a block held several matching
                     // statements the last one would win. For a constructor the name token is the
                     // New keyword.
-                    foreach (SyntaxNode child in node.ChildNodes())
+                    foreach (SyntaxNode nested in node.ChildNodes())
                     {
-                        SyntaxNode nested = child;
                         switch (nested.Kind())
                         {
                             case SyntaxKind.SubStatement:
@@ -441,9 +434,8 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
                 case SyntaxKind.EventStatement:
                 case SyntaxKind.PropertyStatement:
                 case SyntaxKind.ModifiedIdentifier:
-                    foreach (SyntaxToken child in node.ChildTokens())
+                    foreach (SyntaxToken nameT in node.ChildTokens())
                     {
-                        SyntaxToken nameT = child;
                         if (nameT.RawKind == (int)SyntaxKind.IdentifierToken)
                         {
                             res = true;
@@ -453,9 +445,8 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
                     }
                     break;
                 case SyntaxKind.SubNewStatement:
-                    foreach (SyntaxToken child in node.ChildTokens())
+                    foreach (SyntaxToken nameT in node.ChildTokens())
                     {
-                        SyntaxToken nameT = child;
                         if (nameT.RawKind == (int)SyntaxKind.NewKeyword)
                         {
                             res = true;
