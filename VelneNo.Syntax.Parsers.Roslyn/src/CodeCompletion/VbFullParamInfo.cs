@@ -79,8 +79,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
 
             // The range covers the invocation's parent node, not just the invocation.
             StartPosition = invocation.Parent.SpanStart;
-            var span = invocation.Parent.Span;
-            EndPosition = span.End;
+            EndPosition = invocation.Parent.Span.End;
 
             // A resolved symbol gives a one-item list; otherwise the candidates are deduplicated
             // by parameter types and sorted by parameter count.

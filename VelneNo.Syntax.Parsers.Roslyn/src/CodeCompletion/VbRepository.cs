@@ -211,8 +211,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
 
         private bool IsGeneric(SyntaxNode root, int position)
         {
-            SyntaxNode node = GetGenericNode(root, position);
-            return (node != null);
+            return (GetGenericNode(root, position) != null);
         }
 
         private SyntaxNode GetGenericNode(SyntaxNode root, int position)
@@ -254,8 +253,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
                 // loop does not add the tag.
                 if (refNode is MethodStatementSyntax && refNode.Parent is MethodBlockSyntax)
                 {
-                    SyntaxList<StatementSyntax> statements = ((MethodBlockSyntax)refNode.Parent).Statements;
-                    foreach (var statement in statements)
+                    foreach (var statement in ((MethodBlockSyntax)refNode.Parent).Statements)
                     {
                         if (statement is ReturnStatementSyntax)
                         {
@@ -652,8 +650,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
             }
             // The recursion covers every descendant. Calling this on a large node queues one
             // change for every mis-cased keyword in the whole subtree.
-            ChildSyntaxList childNodesAndTokens = node.ChildNodesAndTokens();
-            foreach (var child in childNodesAndTokens)
+            foreach (var child in node.ChildNodesAndTokens())
             {
                 CapitilizeNode(text, child, operations);
             }        
@@ -1210,8 +1207,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
             SyntaxNode node = GetIncompleteNode(position);
             if (node != null)
             {
-                IEnumerable<Diagnostic> diagnostics = node.GetDiagnostics();
-                IEnumerable<Diagnostic> errors = diagnostics.Where(t => t.Severity != DiagnosticSeverity.Hidden);
+                IEnumerable<Diagnostic> errors = node.GetDiagnostics().Where(t => t.Severity != DiagnosticSeverity.Hidden);
                 // A cap of zero or less means no cap. A positive cap can bring a longer list down
                 // to one item, and that single item then counts as the only error.
                 if (ParserConsts.MaxDiagnosticCount > 0)
