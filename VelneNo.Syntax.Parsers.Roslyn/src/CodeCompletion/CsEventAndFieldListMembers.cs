@@ -31,7 +31,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
 		}
 		protected override int GetMemberType(ISymbol symbol)
 		{
-			return 7;
+			return (int)ListMemberType.Event;
 		}
 	}
 	#endregion
@@ -80,13 +80,13 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
 				// The enum check precedes the constant check for the same reason as in
 				// GetImageIndex.
 				if (field.ContainingType.TypeKind == TypeKind.Enum)
-					return 1;
+					return (int)ListMemberType.Enum;
 
 				if (field.IsConst)
-					return 4;
+					return (int)ListMemberType.Constant;
 			}
 
-			return 8;
+			return (int)ListMemberType.Field;
 		}
 	}
 	#endregion

@@ -194,10 +194,10 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
 			// there are parameters. All other member types return an empty string.
 			switch (MemberType)
 			{
-				case 10:
+				case ListMemberTypes.Function:
 					return "(" + result + ")";
 
-				case 11:
+				case ListMemberTypes.Property:
 					return result != string.Empty
 								 ? "[" + result + "]"
 								 : result;
@@ -295,7 +295,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
 
 			switch (MemberType)
 			{
-				case 10:
+				case ListMemberTypes.Function:
 					if (!compact)
 					{
 						// The body places the caret before a call to the base member that passes
@@ -311,7 +311,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
 					}
 					break;
 
-				case 11:
+				case ListMemberTypes.Property:
 					full_text += compact ? "{" : "\r\n{";
 
 					if ((Attributes & MemberAttribute.Read) != MemberAttribute.None)
@@ -404,7 +404,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
 			var method = GetMethod(symbol);
 			if (method != null)
 			{
-				MemberType = 10;
+				MemberType = ListMemberTypes.Function;
 				DataType = method.ReturnType.ToString();
 
 				FillParameters(method.Parameters);
@@ -484,7 +484,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
 		}
 		protected override int GetMemberType(ISymbol symbol)
 		{
-			return 10;
+			return ListMemberTypes.Function;
 		}
 	}
 	#endregion
@@ -521,7 +521,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
 		protected override int GetMemberType(ISymbol symbol)
 		{
 			var method = GetMethod(symbol);
-			return method != null ? 10 : 8;
+			return method != null ? ListMemberTypes.Function : (int)ListMemberType.Field;
 		}
 		#region Description
 

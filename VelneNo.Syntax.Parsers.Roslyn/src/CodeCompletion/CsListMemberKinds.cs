@@ -24,7 +24,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
 			if (property != null)
 			{
 				Qualifier = symbol.DeclaredAccessibility.ToString().ToLower();
-				MemberType = 11;
+				MemberType = ListMemberTypes.Property;
 				DataType = property.Type.ToString();
 
 				// Indexers list their parameters; the accessors decide what an override template
@@ -44,7 +44,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
 
 		protected override int GetMemberType(ISymbol symbol)
 		{
-			return 11;
+			return ListMemberTypes.Property;
 		}
 	}
 
