@@ -47,12 +47,12 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
         public Document FindDocument(string fileName)
         {
             var document = (Document)null;
-            var projectIds = project.Solution.GetDocumentIdsWithFilePath(fileName);
+            var documentIds = project.Solution.GetDocumentIdsWithFilePath(fileName);
 
-            if (projectIds.Any())
+            if (documentIds.Any())
             {
-                var projectId = projectIds.First();
-                document = project.Solution.GetProject(projectId.ProjectId).GetDocument(projectId);
+                var documentId = documentIds.First();
+                document = project.Solution.GetProject(documentId.ProjectId).GetDocument(documentId);
             }
             else
             {
