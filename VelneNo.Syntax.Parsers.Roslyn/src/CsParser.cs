@@ -183,26 +183,24 @@ namespace VelneNo.Syntax.Parsers.Roslyn {
 				foreach (XmlNodeSyntax item in content) {
 					if (item != null) {
 						if (item is XmlTextSyntax) {
-							SyntaxTokenList list = (item as XmlTextSyntax).TextTokens;
-							foreach (SyntaxToken token in list) {
+							foreach (SyntaxToken token in (item as XmlTextSyntax).TextTokens) {
 								// For a text token without leading trivia, the full span equals
 								// the token span. When there is leading trivia, such as the ///
 								// exterior, it is emitted as separate tokens so it can take its
 								// own style.
-								if (!token.HasLeadingTrivia) AddSyntaxToken(tokens, resolver, token.FullSpan, (int)token.RawKind);
+								if (!token.HasLeadingTrivia) AddSyntaxToken(tokens, resolver, token.FullSpan, token.RawKind);
 								else {
-									SyntaxTriviaList triviaList = token.LeadingTrivia;
-									foreach (SyntaxTrivia trivia in triviaList) AddSyntaxToken(tokens, resolver, trivia.FullSpan, (int)trivia.RawKind);
-									AddSyntaxToken(tokens, resolver, token.Span, (int)token.RawKind);
+									foreach (SyntaxTrivia trivia in token.LeadingTrivia) AddSyntaxToken(tokens, resolver, trivia.FullSpan, trivia.RawKind);
+									AddSyntaxToken(tokens, resolver, token.Span, token.RawKind);
 								}
 							}
 						} else if (item is XmlElementSyntax) {
 							// Start and end tags are styled with the XmlElement kind, not their
 							// own token kinds. The nested content is then walked recursively
 							// between them.
-							AddSyntaxToken(tokens, resolver, (item as XmlElementSyntax).StartTag.FullSpan, (int)item.RawKind);
+							AddSyntaxToken(tokens, resolver, (item as XmlElementSyntax).StartTag.FullSpan, item.RawKind);
 							ProcessXmlContent((item as XmlElementSyntax).Content, tokens, resolver);
-							AddSyntaxToken(tokens, resolver, (item as XmlElementSyntax).EndTag.FullSpan, (int)item.RawKind);
+							AddSyntaxToken(tokens, resolver, (item as XmlElementSyntax).EndTag.FullSpan, item.RawKind);
 						}
 					}
 				}
@@ -210,7 +208,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn {
 
 			protected override void AddSyntaxTokens(TokenList tokens, SpanResolver resolver, SyntaxNodeOrToken nodeOrToken) {
 				SyntaxToken token = nodeOrToken.AsToken();
-				AddSyntaxToken(tokens, resolver, token.Span, (int)token.RawKind);
+				AddSyntaxToken(tokens, resolver, token.Span, token.RawKind);
 			
 				// Documentation comments are broken down into their XML parts. Other structured
 				// trivia, such as directives, is emitted whole over its full span.
@@ -218,14 +216,13 @@ namespace VelneNo.Syntax.Parsers.Roslyn {
 					if (item.HasStructure) {
 						SyntaxNode node = item.GetStructure();
 						if (node is DocumentationCommentTriviaSyntax) ProcessXmlContent((node as DocumentationCommentTriviaSyntax).Content, tokens, resolver);
-						else AddSyntaxToken(tokens, resolver, item.FullSpan, (int)item.RawKind);
-					} else AddSyntaxToken(tokens, resolver, item.Span, (int)item.RawKind);
+						else AddSyntaxToken(tokens, resolver, item.FullSpan, item.RawKind);
+					} else AddSyntaxToken(tokens, resolver, item.Span, item.RawKind);
 				}
 
 				// The recursion visits every child. For a node, AsToken yields a default token, so
 				// the token and trivia steps above add nothing for it.
-				ChildSyntaxList list = nodeOrToken.ChildNodesAndTokens();
-				foreach (SyntaxNodeOrToken item in list) AddSyntaxTokens(tokens, resolver, item);
+				foreach (SyntaxNodeOrToken item in nodeOrToken.ChildNodesAndTokens()) AddSyntaxTokens(tokens, resolver, item);
 			}
 		}
 		#endregion

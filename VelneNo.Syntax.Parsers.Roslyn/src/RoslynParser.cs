@@ -1046,10 +1046,8 @@ namespace VelneNo.Syntax.Parsers.Roslyn
 				if (lineTokens != null)
 				{
 					int len = colorData.Length;
-					foreach (var st in lineTokens)
+					foreach (var tk in lineTokens)
 					{
-						LineToken tk = st;
-
 						// Style is stored as Style + 1 so that 0 keeps meaning unstyled; runs past
 						// the line length are cut at the buffer end. The end is summed as long,
 						// so a shifted token running to the end of the line cannot overflow.
@@ -1066,10 +1064,8 @@ namespace VelneNo.Syntax.Parsers.Roslyn
 					if (lineTokens != null)
 					{
 						int len = colorData.Length;
-						foreach (var st in lineTokens)
+						foreach (var tk in lineTokens)
 						{
-							LineToken tk = st;
-
 							for (i = tk.Start; i < Math.Min(len, (long)tk.Start + tk.Length); i++)
 								colorData[i].Data = (byte)(tk.Style + 1);
 						}

@@ -302,10 +302,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
 						// the parameter names.
 						full_text += "\r\n{" + "\r\n" + '\t' + SyntaxConsts.DefaultCaretSymbol;
 
-						string test = full_text;
-						test = test + "base." + Name + GetParamText(false, true) + ";";
-
-						full_text = test;
+						full_text = full_text + "base." + Name + GetParamText(false, true) + ";";
 
 						full_text += "\r\n}";
 					}

@@ -233,7 +233,6 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
                         if (sourceText == null)
                             return;
 
-                        string emptyText = string.Empty;                        
                         int pos = GetPosFromPosition(sourceText, position);                                                
                         SemanticModel semanticModel;
                         SyntaxTree tree;

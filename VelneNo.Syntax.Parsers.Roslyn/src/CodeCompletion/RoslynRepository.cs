@@ -64,12 +64,12 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
                     // bitmaps are disposed here.
                     using (Image image = internalImages.Images[i])
                     using (Bitmap b = new Bitmap(image))
-                    using (Graphics g = Graphics.FromImage((Image)b))
+                    using (Graphics g = Graphics.FromImage(b))
                     {
                         // Each bitmap is drawn onto itself with the remap table, which replaces the
                         // colors in place.
-                        g.DrawImage((Image)b, new Rectangle(0, 0, b.Width, b.Height), 0, 0, b.Width, b.Height, GraphicsUnit.Pixel, attributes);
-                        internalImages.Images[i] = (Image)b;
+                        g.DrawImage(b, new Rectangle(0, 0, b.Width, b.Height), 0, 0, b.Width, b.Height, GraphicsUnit.Pixel, attributes);
+                        internalImages.Images[i] = b;
                     }
                 }
                 attributes.Dispose();
