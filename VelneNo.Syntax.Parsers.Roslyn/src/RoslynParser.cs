@@ -41,9 +41,9 @@ namespace VelneNo.Syntax.Parsers.Roslyn
 			base.InitLexer();
 
 			InitDefaultStyles();
-			AddStyle("Types", ParserConsts.DefaultTypeForeColor);
-			AddStyle("Warnings", ParserConsts.DefaultWarningsForeColor);
-			AddStyle("XmlParams", ParserConsts.DefaultXmlParamsForeColor);
+			AddStyle(ParserConsts.TypeInternalName, ParserConsts.DefaultTypeForeColor);
+			AddStyle(ParserConsts.WarningsInternalName, ParserConsts.DefaultWarningsForeColor);
+			AddStyle(ParserConsts.XmlParamsInternalName, ParserConsts.DefaultXmlParamsForeColor);
 		}
 
 		protected void ReparseSyntax()
@@ -938,7 +938,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn
 			{
 				// Default style for every syntax kind; subclasses map kinds to styles and return a
 				// negative value to skip a kind.
-				return 6;
+				return (int)LexTokenType.WhiteSpace;
 			}
 
 			protected virtual int GetSymbolToken(SyntaxNode node, SemanticModel model, out TextSpan span)

@@ -140,7 +140,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
 					{
 						foreach (var item in attribute.ConstructorArguments)
 						{
-							if ((int)item.Value == 1)
+							if ((int)item.Value == (int)System.ComponentModel.EditorBrowsableState.Never)
 								Attributes |= MemberAttribute.Readonly;
 						}
 					}

@@ -154,7 +154,7 @@ namespace VelneNo.Syntax.Parsers.Roslyn.CodeCompletion
         /// </summary>
         public virtual string GetXmlComment()
         {
-            return "///";
+            return SyntaxParserConsts.XmlCommentStart;
         }
 
         /// <summary>
